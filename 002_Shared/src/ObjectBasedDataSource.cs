@@ -1,0 +1,228 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Threading;
+using InterLinq.Objects;
+
+namespace Shared
+{
+    public class ObjectBasedDataSource : IObjectSource
+    {
+        readonly Dictionary<Type, IList> m_data = new Dictionary<Type, IList>();
+        readonly ReaderWriterLock _lock = new ReaderWriterLock();
+
+        /// <summary>
+        /// The caller's dictionary is kept by reference, so later changes to it are visible here
+        /// and vice versa.
+        /// </summary>
+        public ObjectBasedDataSource(Dictionary<Type, IList> data)
+        {
+            m_data = data;
+        }
+
+        public ReaderWriterLock Lock
+        {
+            get { return _lock; }
+        }
+
+        #region IObjectSource Members
+
+        /// <summary>
+        /// When no list is registered under T itself, the first registered type that T derives from
+        /// or implements is copied into a new List&lt;T&gt; and cached under T, so later calls for
+        /// T return that copy; objects added to the source list afterwards are not seen through T's
+        /// cached list.
+        /// </summary>
+        public IEnumerable<T> GetObjects<T>()
+        {
+            if (m_data.ContainsKey(typeof(T)))
+                return (IEnumerable<T>)m_data[typeof(T)];
+
+            if (m_data.Count > 0)
+            {
+                foreach (KeyValuePair<Type, IList> pair in m_data)
+                {
+                    if (pair.Key.IsAssignableFrom(typeof(T)))
+                    {
+                        List<T> l = new List<T>();
+                        foreach (var o in m_data[pair.Key])
+                        {
+                            l.Add((T)o);
+                        }
+                        m_data.Add(typeof(T), l);
+                        // The recursive call now hits the cached entry for T and returns
+                        // immediately.
+                        return GetObjects<T>();
+                    }
+                }
+            }
+            // Reached when nothing is registered for T or any type it is assignable to, including
+            // an empty dictionary.
+            Velrato.Diagnostics.Interfaces.Check.AssertException(false, "could not found data for type: " + typeof(T));
+            return null;
+        }
+
+        /// <summary>
+        /// Placement uses the static type T, not the runtime type of obj.
+        /// </summary>
+        public void AddObject<T>(T obj)
+        {
+            try
+            {
+                // A timeout of -1 waits indefinitely for the writer lock.
+                Lock.AcquireWriterLock(-1);
+
+                if (!AddObj(typeof(T), obj))
+                {
+                    throw new Exception("Object could not be added to backend provider");
+                }
+            }
+            finally
+            {
+                Lock.ReleaseWriterLock();
+            }
+        }
+
+        public void AddObject(Type t, object obj)
+        {
+            try
+            {
+                Lock.AcquireWriterLock(-1);
+
+                if (!AddObj(t, obj))
+                {
+                    throw new Exception("Object could not be added to backend provider");
+                }
+            }
+            finally
+            {
+                Lock.ReleaseWriterLock();
+            }
+        }
+
+        /// <summary>
+        /// The result of DeleteObj is ignored, so deleting an unknown type or object does nothing.
+        /// </summary>
+        public void DeleteObject(Type t, object obj)
+        {
+            try
+            {
+                Lock.AcquireWriterLock(-1);
+                DeleteObj(t, obj);
+            }
+            finally
+            {
+                Lock.ReleaseWriterLock();
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// Placement order is the exact type, then the base-class chain, then interfaces registered
+        /// directly, then interfaces searched recursively; the first match wins, so an object lands
+        /// in one list only. A null type ends the climb above object and returns false.
+        /// </summary>
+        private bool AddObj(Type t, object o)
+        {
+            try
+            {
+                // ReaderWriterLock is reentrant for the writer thread, so these nested
+                // acquisitions from AddObject and the recursion are each matched by the release in
+                // finally.
+                Lock.AcquireWriterLock(-1);
+                if (t == null)
+                {
+                    return false;
+                }
+                if (m_data.ContainsKey(t))
+                {
+                    m_data[t].Add(o);
+                    return true;
+                }
+                if (AddObj(t.BaseType, o))
+                {
+                    return true;
+                }
+                Type[] interfaces;
+                interfaces = t.GetInterfaces();
+                for (int i = 0; i < interfaces.Length; i++)
+                {
+                    Type iType = interfaces[i];
+                    if (m_data.ContainsKey(iType))
+                    {
+                        m_data[iType].Add(o);
+                        return true;
+                    }
+                }
+
+                interfaces = t.GetInterfaces();
+                for (int i = 0; i < interfaces.Length; i++)
+                {
+                    Type iType = interfaces[i];
+                    if (AddObj(iType, o))
+                    {
+                        return true;
+                    }
+                }
+
+                return false;
+            }
+            finally
+            {
+                Lock.ReleaseWriterLock();
+            }
+        }
+
+        /// <summary>
+        /// Searches in the same order as AddObj and stops at the first registered list found,
+        /// returning true even if the object was not in that list.
+        /// </summary>
+        private bool DeleteObj(Type t, object o)
+        {
+            try
+            {
+                Lock.AcquireWriterLock(-1);
+                if (t == null)
+                {
+                    return false;
+                }
+                if (m_data.ContainsKey(t))
+                {
+                    m_data[t].Remove(o);
+                    return true;
+                }
+                if (DeleteObj(t.BaseType, o))
+                {
+                    return true;
+                }
+                Type[] interfaces;
+                interfaces = t.GetInterfaces();
+                for (int i = 0; i < interfaces.Length; i++)
+                {
+                    Type iType = interfaces[i];
+                    if (m_data.ContainsKey(iType))
+                    {
+                        m_data[iType].Remove(o);
+                        return true;
+                    }
+                }
+
+                interfaces = t.GetInterfaces();
+                for (int i = 0; i < interfaces.Length; i++)
+                {
+                    Type iType = interfaces[i];
+                    if (DeleteObj(iType, o))
+                    {
+                        return true;
+                    }
+                }
+
+                return false;
+            }
+            finally
+            {
+                Lock.ReleaseWriterLock();
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using InterLinq;
+using Velrato.Services.Interfaces;
+
+namespace InterLinq.Server.Services.Impl
+{
+    /// <summary>
+    /// Holds the query handler; GetQueryHandler returns whatever was last assigned, null until set.
+    /// </summary>
+    public class QueryHandlerLocatorService : Service
+    {
+
+        public IQueryHandler QueryHandler { get; set; }
+
+        public IQueryHandler GetQueryHandler()
+        {
+            return QueryHandler;
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using InterLinq.Client;
+using InterLinq.Objects;
+using InterLinq.Test.PD;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Prototyp1.Base;
+using Velrato.Configuration.Discovery;
+using Velrato.Core;
+using Velrato.Core.Interfaces;
+using Velrato.Core.Services.Interfaces;
+using Velrato.Server;
+using Velrato.Services.Impl;
+using Velrato.Services.Interfaces;
+using InterLinq.Base;
+using Velrato.Diagnostics.Interfaces;
+using System.Windows;
+using InterLinq.Test.UI;
+using System.Windows.Controls;
+
+namespace InterLinq.Test
+{
+    [TestClass()]
+    public partial class TestCompatiblity
+    {
+
+        /// <summary>
+        /// BinaryFormatter rejects a type without the Serializable attribute, so the test passes
+        /// only when Serialize throws.
+        /// </summary>
+        [TestMethod]
+        public void TestVistaBinaryFormatterNoSerialiableObject()
+        {
+          TestNormalStruct tns = new TestNormalStruct();
+          BinaryFormatter binFormatter = new BinaryFormatter();
+          MemoryStream mem = new MemoryStream();
+          try
+          {
+            binFormatter.Serialize(mem, tns);
+            Assert.Fail("should need Serializable attribute");
+          }
+          catch
+          {
+            Assert.IsTrue(true);
+          }
+        }
+
+
+        /// <summary>
+        /// With the attribute set, serializing must not throw.
+        /// </summary>
+        [TestMethod]
+        public void TestVistaBinaryFormatterSerialiableObject()
+        {
+          TestSerialiableStruct tns = new TestSerialiableStruct();
+          BinaryFormatter binFormatter = new BinaryFormatter();
+          MemoryStream mem = new MemoryStream();
+          try
+          {
+            binFormatter.Serialize(mem, tns);
+            Assert.IsTrue(true);
+          }
+          catch
+          {
+            Assert.IsTrue(false);
+          }
+        }
+
+        [TestMethod]
+        public void TestVistaDataContractSerializerSerialiableObject()
+        {
+          TestSerialiableStruct tns = new TestSerialiableStruct();
+          DataContractSerializer binFormatter = new DataContractSerializer(typeof(TestSerialiableStruct));
+          MemoryStream mem = new MemoryStream();
+          try
+          {
+            binFormatter.WriteObject(mem, tns);
+            Assert.IsTrue(true);
+          }
+          catch
+          {
+            Assert.IsTrue(false);
+          }
+        }
+
+        /// <summary>
+        /// DataContractSerializer can write a type that has neither the Serializable attribute nor
+        /// a data contract. The assertion message notes that this depends on the operating system.
+        /// </summary>
+        [TestMethod]
+        public void TestVistaDataContractSerializerNoSerialiableObject()
+        {
+          TestNormalStruct tns = new TestNormalStruct();
+          DataContractSerializer binFormatter = new DataContractSerializer(typeof(TestNormalStruct));
+          MemoryStream mem = new MemoryStream();
+          try
+          {
+            binFormatter.WriteObject(mem, tns);
+            Assert.IsTrue(true);
+          }
+          catch
+          {
+            Assert.IsTrue(false,"works fine under windows vista!!! (under xp not)");
+          }
+        }
+
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.CSharp;
+using Velrato.Core;
+using System.Security.Policy;
+
+namespace InterLinq.Test
+{
+    using System;
+    using System.Security.Permissions;
+    using Velrato.Services.Impl;
+    using Velrato.Client.Interfaces;
+    using Velrato.Core.Interfaces;
+    using Velrato.Server.Interfaces;
+    using System.Collections.Generic;
+
+    public class WPFTestHelper
+    {
+        /// <summary>
+        /// Runs toRun synchronously in a new application domain named "UI" whose base directory is
+        /// the current working directory.
+        /// </summary>
+        public static void RunTest(CrossAppDomainDelegate toRun)
+        {
+            var blubb = new List<Type>();
+
+            foreach (var x in blubb)
+            {
+                Console.Write(x.Name);
+            }
+
+            AppDomainSetup ads = new AppDomainSetup();
+            ads.ApplicationBase = Directory.GetCurrentDirectory();
+
+            AppDomain newAppDomain = AppDomain.CreateDomain("UI", new Evidence(AppDomain.CurrentDomain.Evidence), ads);
+            // The delegate is marshaled to the other domain, so its target must be static or
+            // serializable.
+            newAppDomain.DoCallBack(toRun);
+        }
+    }
+}

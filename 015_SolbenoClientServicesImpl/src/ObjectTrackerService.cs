@@ -1,0 +1,218 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Velrato.Services.Interfaces;
+using Solbeno.Types;
+
+using Velrato.Diagnostics.Interfaces;
+using Solbeno.Services.Interfaces;
+using Utils;
+
+using Solbeno.Services.Interfaces;
+namespace Solbeno.Client.Services.Impl
+{
+    /// <summary>
+    /// ObjectTrackerService collects the changes applied on tracked objects
+    /// and records them as change sets
+    /// </summary>
+    public class ObjectTrackerService :
+            Service,
+            IAppliedChangesOnObjectsCollectorService
+    {
+        [ServiceRequest]
+        public IObjectTrackerMetadataService ObjectTrackerMetadataService { get; protected set; }
+
+        [ServiceRequest(IsOptional = true)]
+        public ICachedDataLocatorService CachedDataLocatorService { get; protected set; }
+
+        public event EventHandler Add;
+
+        public event EventHandler Insert;
+
+        public event EventHandler Remove;
+
+        public event EventHandler RemoveAt;
+
+        public event EventHandler Change;
+
+        public ObjectTrackerService(IObjectTrackerMetadataService metaDataService)
+        {
+            ObjectTrackerMetadataService = metaDataService;
+        }
+
+        #region IObjectTrackerManagerService Members
+
+        public ObjectTrackerService()
+        {
+        }
+
+        /// <summary>
+        /// Records a field change and marks the object as changed in the storage of its attached
+        /// service locator.
+        /// </summary>
+        public void DepositeValueChangedEntry(string valueKey, object value, object forObject)
+        {
+            var castedobject = forObject as ISolbenoApplicationObject;
+
+            // le record
+            ObjectTrackerMetadataService.AddChangeSet(castedobject,
+                                                      new ChangeSet()
+                                                      {
+                                                          oid = castedobject.Id,
+                                                          version = castedobject.GetVersion(),
+                                                          field = valueKey,
+                                                          newvalue = value
+                                                      });
+
+            // These null checks run after castedobject has already been read for the change set,
+            // so a non-matching object fails while that set is being built.
+            Check.ArgumentNotNull(castedobject, "castedobject");
+            Check.ArgumentNotNull(castedobject.AttachedServiceLocatorService, "castedobject.AttachedContext");
+
+
+            // le depot
+            if (
+                !castedobject.AttachedServiceLocatorService.GetRegisteredService<IChangeTrackingStorageService>().
+                     CurrentDepositedObjectsHaveChanges.Contains(castedobject))
+            {
+                castedobject.AttachedServiceLocatorService.GetRegisteredService<IChangeTrackingStorageService>().
+                    CurrentDepositedObjectsHaveChanges.Add(castedobject);
+            }
+
+            if (Change != null) Change(this, new EventArgs());
+        }
+
+        /// <summary>
+        /// Records an addition to a collection and also records every current value of the added
+        /// object as its own change set.
+        /// </summary>
+        public void DepositeObjectAddedEntry(object addedValue, object forObject, string valueKey)
+        {
+            Logger.WriteDebug("AddItem");
+
+            var castedobject = forObject as ISolbenoApplicationObject;
+
+            var castednewobject = addedValue as ISolbenoApplicationObject;
+
+            Check.ArgumentNotNull(castedobject, "castedobject");
+            Check.ArgumentNotNull(castednewobject, "castednewobject");
+
+            // le record
+            var ccs = new ChangeCollectionSet();
+            ccs.oidOfCollectionObject = castedobject.Id;
+            ccs.fieldContainingCollection = valueKey;
+            ccs.operation = ECollectionChangeOperation.ADD;
+            ccs.newvalue = castednewobject;
+            ObjectTrackerMetadataService.AddChangeSet(castedobject, ccs);
+
+            // record das Objekt selbst
+            foreach (KeyValuePair<string, object> item in castednewobject.GetValues())
+            {
+                var sw = new ChangeSet();
+                sw.oid = castednewobject.Id;
+                sw.version = castednewobject.GetVersion();
+                sw.field = item.Key;
+                sw.newvalue = item.Value;
+                ObjectTrackerMetadataService.AddChangeSet(castednewobject, sw);
+
+                // Unlike DepositeValueChangedEntry, this adds without a Contains check, so the new
+                // object is added once per value it holds, and not at all when it has no values.
+                castedobject.AttachedServiceLocatorService.GetRegisteredService<IChangeTrackingStorageService>().
+                    CurrentDepositedObjectsHaveChanges.Add(castednewobject);
+            }
+
+            // copy context to new object, unbedingt übernehmen
+            (castednewobject as SolbenoApplicationObject).AttachedServiceLocatorService =
+                castedobject.AttachedServiceLocatorService;
+            castedobject.AttachedServiceLocatorService.GetRegisteredService<IChangeTrackingStorageService>().
+                CurrentDepositedObjectsHaveCollectionChanges.Add(castedobject);
+            if (Add != null) Add(this, new EventArgs());
+        }
+
+        /// <summary>
+        /// Only logs and raises the event; an insert leaves no change set.
+        /// </summary>
+        public void DepositeObjectAddedAtEntry(int index, object addedValue, object forObject, string valueKey)
+        {
+            Logger.WriteDebug("InsertItem");
+            if (Insert != null) Insert(this, new EventArgs());
+        }
+
+        public void DepositeObjectRemovedEntry(object removedValue, object forObject, string valueKey)
+        {
+            Logger.WriteDebug("RemoveItem");
+            // The index is looked up in the current list value; ObservableList calls this before
+            // it removes the item, so the item is still present, and for an absent item the index
+            // is -1.
+            DepositeObjectRemovedAtEntry(
+                ((
+                     (forObject as SolbenoApplicationObject).GetValue(valueKey) as IList).IndexOf(removedValue)),
+                forObject, valueKey);
+            if (Remove != null) Remove(this, new EventArgs());
+        }
+
+        /// <summary>
+        /// Records a removal by index; the list still holds the item at that index when this is
+        /// called.
+        /// </summary>
+        public void DepositeObjectRemovedAtEntry(int index, object forObject, string valueKey)
+        {
+            Logger.WriteDebug("RemoveAtItem");
+            var castedobject = forObject as ISolbenoApplicationObject;
+            Check.ArgumentNotNull(castedobject, "castedobject");
+
+
+            var ccs = new ChangeCollectionSet();
+            ccs.oidOfCollectionObject = castedobject.Id;
+            ccs.fieldContainingCollection = valueKey;
+            ccs.operation = ECollectionChangeOperation.REMOVE;
+            ccs.indexToOperateOn = index;
+            ObjectTrackerMetadataService.AddChangeSet(castedobject, ccs);
+            castedobject.AttachedServiceLocatorService.GetRegisteredService<IChangeTrackingStorageService>().
+                CurrentDepositedObjectsHaveCollectionChanges.Add(castedobject);
+            if (RemoveAt != null) RemoveAt(this, new EventArgs());
+        }
+
+        /// <summary>
+        /// Records a change for an object known only by id, type and version, and also writes the
+        /// value into the cached instance when one exists.
+        /// </summary>
+        public void DepositeValueChangedByObjectIdEntry(
+            string valueKey, object value, string forObjectKey, Type objectType, object version)
+        {
+            var sw = new ChangeSet();
+            sw.otype = objectType;
+            sw.oid = forObjectKey;
+            sw.version = version;
+            sw.field = valueKey;
+            sw.newvalue = value;
+
+            // The cache service is optional; when it is missing, only the change set is recorded.
+            if (CachedDataLocatorService != null)
+            {
+                if (CachedDataLocatorService.ContainsKey(forObjectKey))
+                {
+                    var currentStoredObject = CachedDataLocatorService.GetCachedObject(forObjectKey);
+                    var currentStoredObjectTrackable = currentStoredObject as SolbenoApplicationObject;
+
+                    if (currentStoredObjectTrackable != null)
+                    {
+                        currentStoredObjectTrackable.SetValue(valueKey, value);
+                    }
+                }
+            }
+
+            ObjectTrackerMetadataService.AddChangeSet(sw);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// After a commit only the field change sets are dropped; collection change sets remain.
+        /// </summary>
+        public void DepositeObjectWasCommited(object obj)
+        {
+            ObjectTrackerMetadataService.RemoveChangeSets(obj);
+        }
+    }
+}
