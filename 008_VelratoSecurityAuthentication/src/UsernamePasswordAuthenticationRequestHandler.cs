@@ -1,7 +1,6 @@
 namespace Velrato.Security.Authentication
 {
   using Velrato.Core.Interfaces;
-  using Velrato.Core.Services.Interfaces;
   using Velrato.Security.Interfaces;
 
   public class UsernamePasswordAuthenticationRequestHandler : RequestHandler<UsernamePasswordAuthenticationRequest>

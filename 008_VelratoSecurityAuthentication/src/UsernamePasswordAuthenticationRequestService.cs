@@ -5,6 +5,7 @@ namespace Velrato.Security.Authentication
   using System.Security.Cryptography;
   using Velrato.Core.Interfaces;
   using Velrato.Core.Internal;
+  using Velrato.Services;
   using Velrato.Services.Interfaces;
   using Velrato.Security.UserPassword.Interfaces;
 

@@ -1,14 +1,13 @@
 using System;
 using System.Windows;
 using System.Windows.Threading;
-using Velrato.Diagnostics;
 using Velrato.Diagnostics.Interfaces;
-using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Velrato.Session.Interfaces;
 
 namespace Velrato.Session.Services
 {
-    public class SessionTimeoutHandlerService : Service
+    public class SessionTimeoutHandlerService : ServiceAbs, ISessionTimeoutHandlerService
     {
         private DispatcherTimer m_timer;
 

@@ -2,14 +2,12 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 using Velrato.Core.Internal;
-using Velrato.Core.Services.Interfaces;
-using Velrato.Diagnostics;
 using Velrato.Diagnostics.Interfaces;
-using Velrato.Services.Interfaces;
+using Velrato.Services;
 
 namespace Velrato.Session.Services
 {
-    public partial class SignOfLifeSenderService : Service 
+    public partial class SignOfLifeSenderService : ServiceAbs
     {
         private DispatcherTimer m_timer;
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Velrato.Utils.Interfaces;
 using Velrato.Diagnostics.Interfaces;
 

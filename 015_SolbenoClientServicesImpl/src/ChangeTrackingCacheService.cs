@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Velrato.Diagnostics.Interfaces;
 
 using InterLinq.Base;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Solbeno.Types;
 using Solbeno.Services.Interfaces;
 using Utils;

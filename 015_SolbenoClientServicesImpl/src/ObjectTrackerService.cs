@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Solbeno.Types;
 
 using Velrato.Diagnostics.Interfaces;

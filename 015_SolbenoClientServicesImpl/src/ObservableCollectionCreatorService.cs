@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Solbeno.Services.Interfaces;
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Solbeno.Services.Impl;
 using Velrato.Diagnostics.Interfaces;
 

@@ -1,6 +1,7 @@
 using Velrato.Diagnostics.Interfaces;
 using Velrato.ProcessChains.Interfaces;
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Solbeno.Core.Services.Interfaces;
 using System;
 

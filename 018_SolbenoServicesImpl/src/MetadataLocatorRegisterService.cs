@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Velrato.Diagnostics.Interfaces;
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Solbeno.Services.Interfaces;
 using Utils;
 

@@ -12,6 +12,7 @@ using System.Windows.Shapes;
 using Velrato.Core.Interfaces;
 using Velrato.Diagnostics.Interfaces;
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using System.Windows.Threading;
 
 namespace InterLinq.Test.UI

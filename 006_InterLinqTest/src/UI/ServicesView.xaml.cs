@@ -7,6 +7,7 @@ using InterLinq.Services.Interface;
 using Velrato.Core.Interfaces;
 using Velrato.Diagnostics.Interfaces;
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 
 namespace InterLinq.Test.UI
 {

@@ -7,6 +7,7 @@ using Velrato.Utils.Interfaces;
 using Solbeno.Services.Interfaces;
 using Velrato.Core.Interfaces;
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Velrato.Diagnostics.Interfaces;
 using Utils;
 using System;

@@ -7,6 +7,7 @@ using System.Linq;
 #endregion SYSTEM USINGS
 #region SOLBENO USINGS
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Solbeno.Services.Interfaces;
 using Velrato.Utils.Interfaces;
 #endregion SOLBENO USINGS

@@ -4,6 +4,7 @@ using System.Threading;
 using Velrato.Core.Interfaces;
 using Velrato.Diagnostics.Interfaces;
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Velrato.Utils.Interfaces;
 using Solbeno.Services.Interfaces;
 using Solbeno.Types;

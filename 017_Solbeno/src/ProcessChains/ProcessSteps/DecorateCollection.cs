@@ -1,6 +1,7 @@
 using System.Collections;
 using Velrato.Core.Interfaces;
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Solbeno.Services.Interfaces;
 using Utils;
 using Velrato.Diagnostics.Interfaces;

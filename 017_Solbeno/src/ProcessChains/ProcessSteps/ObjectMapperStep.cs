@@ -2,6 +2,7 @@ using System;
 using Velrato.Core.Interfaces;
 using Velrato.Diagnostics.Interfaces;
 using Velrato.Services.Interfaces;
+using Velrato.Services;
 using Solbeno.Services.Interfaces;
 using Solbeno.Serialisation;
 using Solbeno.Types;
