@@ -1,9 +1,10 @@
 using Velrato.Services.Interfaces;
 using InterLinq.Base;
+using InterLinq.Services.Interface;
 
 namespace Solbeno.Server.Services.Impl
 {
-    public class BackendProviderService : Service
+    public class BackendProviderService : Service, IBackendProviderRegisterService
     {
         /// <summary>
         /// Public reads but private setter: replacement goes only through SetBackendProvider, which
