@@ -14,6 +14,7 @@ namespace Velrato.Session.Services
         /// <summary>
         /// External is required
         /// </summary>
+        [ServiceRequest]
         public IUserSessionHandlerService UserSessionHandlerService { get; set; }
         /// <summary>
         /// Read only in DoSetup. Changing it afterwards does not alter the running countdown.

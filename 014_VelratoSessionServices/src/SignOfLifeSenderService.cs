@@ -14,6 +14,7 @@ namespace Velrato.Session.Services
         /// <summary>
         /// External is required
         /// </summary>
+        [ServiceRequest]
         public IRequestRemoteHandlerEngineLocatorService RequestRemoteHandlerEngineLocatorService { get; set; }
         /// <summary>
         /// Read only once, in DoSetup, so the interval must be set before setup; later changes do

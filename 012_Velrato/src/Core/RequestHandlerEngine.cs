@@ -76,6 +76,14 @@ namespace Velrato.Core
             }
         }
 
+        /// <summary>
+        /// The locator the engine hands its handlers; a host registers there what it provides to them.
+        /// </summary>
+        public IServiceLocatorService ServiceLocator
+        {
+            get { return m_serviceLocator; }
+        }
+
         public IRequestHandlerEngine GetLocalEngine()
         {
             return this;
