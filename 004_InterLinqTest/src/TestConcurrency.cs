@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using InterLinq.Client;
 using InterLinq.Objects;
-using InterLinq.Test.PD;
+using Shared;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Prototyp1.Base;
 using Velrato.Core;
@@ -150,14 +150,12 @@ namespace InterLinq.Test
             InterLinqClientFactory.CreateVelratoClientForInterlinq("TestSampleApplication.RequestHandler.Client.Internal.xaml", "CacheBasedLazyLoadProfile_Server.xaml", "CacheBasedLazyLoadProfile.xaml", "Client with id:" + Guid.NewGuid(), "net.tcp://localhost:9876/InterLinqService", out client2, out ctx2, out serviceLocator2);
 
             EAction conflictClientActionClient1 = EAction.Update;
-            // The handlers overwrite these values, but the checks below expect null before any
-            // submit, so they cannot rely on these empty strings.
-            object conflictClient1VersionClient1 = "";
-            object conflictClient1VersionServer1 = "";
+            object conflictClient1VersionClient1 = null;
+            object conflictClient1VersionServer1 = null;
 
             EAction conflictClientActionClient2 = EAction.Update;
-            object conflictClient1VersionClient2 = "";
-            object conflictClient1VersionServer2 = "";
+            object conflictClient1VersionClient2 = null;
+            object conflictClient1VersionServer2 = null;
 
 
             // The handler records the client and server names and the action that caused the
@@ -202,7 +200,7 @@ namespace InterLinq.Test
 
             Assert.IsTrue(conflictClient1VersionClient2.ToString() == "ChangedOnClient2");
             Assert.IsTrue(conflictClient1VersionServer2.ToString() == "ChangedOnClient1");
-            Assert.IsTrue(conflictClientActionClient1 == EAction.Update);
+            Assert.IsTrue(conflictClientActionClient2 == EAction.Update);
 
             // Because the handler returned the server version, the object on the second client now
             // has the first client's value.
@@ -216,7 +214,7 @@ namespace InterLinq.Test
 
             Assert.IsTrue(conflictClient1VersionClient2.ToString() == "ChangedOnClient2_Version2");
             Assert.IsTrue(conflictClient1VersionServer2.ToString() == "ChangedOnClient1");
-            Assert.IsTrue(conflictClientActionClient1 == EAction.Refresh);
+            Assert.IsTrue(conflictClientActionClient2 == EAction.Refresh);
             Assert.IsTrue(dataClient2.Name == "ChangedOnClient1"); // Even when changes are not submitted the object has already changed on client 2
 
             Assert.IsFalse(serviceLocator1.GetRegisteredService<IChangeHandlerService>().IsThereaNewVersionAvailableForThisObject(dataClient1));
@@ -224,7 +222,7 @@ namespace InterLinq.Test
             dataClient2.Name = "ChangedOnClient2_Version3";
             serviceLocator2.GetRegisteredService<IChangeHandlerService>().SubmitChanges();
 
-            Assert.IsFalse(serviceLocator1.GetRegisteredService<IChangeHandlerService>().IsThereaNewVersionAvailableForThisObject(dataClient1));
+            Assert.IsTrue(serviceLocator1.GetRegisteredService<IChangeHandlerService>().IsThereaNewVersionAvailableForThisObject(dataClient1));
           }
           finally
           {

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Velrato.Client;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using Velrato.Services.Impl;
+using Velrato.Services;
 using InterLinq.Client;
 using InterLinq.Velrato;
 using InterLinq.Objects;
-using InterLinq.Test.PD;
+using Shared;
 using InterLinq.Server;
 using Velrato.Core;
 using Velrato.Server;
@@ -67,7 +67,7 @@ namespace InterLinq.Test
 							});
 
 					serverServiceLocatorService
-						.GetRegisteredService<InterLinq.Services.Interfaces.IBackendProviderRegisterService>()
+						.GetRegisteredService<InterLinq.Services.Interface.IBackendProviderRegisterService>()
 						.SetBackendProvider(queryHandler);
 
 					return engine;
@@ -119,8 +119,8 @@ namespace InterLinq.Test
 			client.ProcessLocal(new ResolveServicesDependenciesRequest());
 			client.ProcessLocal(new global::Velrato.ProcessChains.Interfaces.ResolveProcessChainDependenciesRequest());
 
-			client.Process(new global::Velrato.Services.Interfaces.SetupServicesRequest());
-			client.ProcessLocal(new global::Velrato.Services.Interfaces.SetupServicesRequest());
+			client.Process(new global::Solbeno.Services.Interfaces.Requests.SetupServicesRequest());
+			client.ProcessLocal(new global::Solbeno.Services.Interfaces.Requests.SetupServicesRequest());
 		}
 
 		[TestMethod, DeploymentItem("TestSampleApplication.RequestHandler.Client.Application.xaml"),

@@ -13,17 +13,16 @@ using Velrato.Diagnostics.Interfaces;
 using Velrato.ProcessChains.Interfaces;
 using Velrato.Profiles.WPF;
 using Velrato.Server;
-using Velrato.Services.Impl;
-using Velrato.Services.Interfaces;
+using Velrato.Services;
+using Solbeno.Services.Interfaces.Requests;
 using Velrato.Session.Interfaces;
 using Solbeno.Server.Services.Impl;
 using InterLinq.Client;
 using InterLinq.Objects;
 using InterLinq.Velrato;
 using InterLinq.Server.Services.Impl;
-using InterLinq.Services.Interfaces;
+using InterLinq.Services.Interface;
 using InterLinq.Test.DH;
-using InterLinq.Test.PD;
 using Velrato.Core.Internal;
 
 namespace InterLinq.Test
@@ -57,7 +56,7 @@ namespace InterLinq.Test
 
             // One query handler is shared by every client engine the server creates, so all
             // clients query the same in-memory data.
-            ObjectQueryHandler queryHandler = new ObjectQueryHandler(new PD.ObjectBasedDataSource(dictionary));
+            ObjectQueryHandler queryHandler = new ObjectQueryHandler(new Shared.ObjectBasedDataSource(dictionary));
 
             //sample: server config
             IServer server = WcfBasedServer.Create(clientId => //delegate to setup a request handler engine for one client

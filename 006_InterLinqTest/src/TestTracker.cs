@@ -11,15 +11,15 @@ using Velrato.Server;
 using Velrato.Core.Internal;
 using Solbeno.Services.Interfaces;
 using Solbeno.Client.Services.Impl;
-using Velrato.Services.Impl;
-using Velrato.Services.Interfaces;
+using Velrato.Services;
+using Solbeno.Services.Interfaces.Requests;
 using Velrato.Client;
 using Velrato.Core;
 using Velrato.Core.Interfaces;
 using Velrato.Profiles.WPF;
 using Solbeno.Services.Impl;
 using InterLinq.Velrato;
-using InterLinq.Test.PD;
+using Shared;
 using InterLinq.Objects;
 using Velrato.Configuration;
 using Velrato.ProcessChains.Interfaces;
@@ -71,7 +71,7 @@ namespace InterLinq.Test
                 // using the same shared query handler.
                 serverSideServiceLocator.GetRegisteredService<IAddRequestHandlerService>().AddAddionalHandler(new ExecuteLinqQueryRequestHandler() { QueryHandler = queryHandler });
 
-                serverSideServiceLocator.GetRegisteredService<InterLinq.Services.Interfaces.IBackendProviderRegisterService>().
+                serverSideServiceLocator.GetRegisteredService<InterLinq.Services.Interface.IBackendProviderRegisterService>().
                    SetBackendProvider(queryHandler);
 
                 return serverSide;

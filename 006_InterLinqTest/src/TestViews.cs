@@ -9,8 +9,8 @@ using Velrato.Core;
 using Velrato.Profiles.WPF;
 using Velrato.ProcessChains.Interfaces;
 using Velrato.Server;
-using Velrato.Services.Impl;
-using Velrato.Services.Interfaces;
+using Velrato.Services;
+using Solbeno.Services.Interfaces.Requests;
 using Solbeno.Client.Services.Impl;
 using Solbeno.Services.Impl;
 using Solbeno.Services.Interfaces;
@@ -19,7 +19,7 @@ using Solbeno.Types;
 using InterLinq.Objects;
 using InterLinq.Views;
 using InterLinq.Server.Services.Impl;
-using InterLinq.Services.Interfaces;
+using InterLinq.Services.Interface;
 using InterLinq.Services;
 using InterLinq.Velrato;
 using InterLinq.Client;
@@ -110,7 +110,7 @@ namespace InterLinq.Test {
 			IClient client;
 			collection = SampleDataFactory.CreateInterLinqOrdersWithContent(2, 10);
 			orders = ((List<IProduct>)collection[typeof(IProduct)]).AsQueryable();
-			queryHandler = new ObjectQueryHandler(new PD.ObjectBasedDataSource(collection));
+			queryHandler = new ObjectQueryHandler(new Shared.ObjectBasedDataSource(collection));
 			// The factory is called for each id and builds a new locator each time, but every
 			// engine shares the one queryHandler, so all sessions work on the same sample
 			// collection.
@@ -199,7 +199,7 @@ namespace InterLinq.Test {
 			// plain view is expected to be read-only.
 			collection = SampleDataFactory.CreateWPFOrdersWithContent(2, 10);
 			orders = ((List<IProduct>)collection[typeof(IProduct)]).AsQueryable();
-			queryHandler = new ObjectQueryHandler(new PD.ObjectBasedDataSource(collection));
+			queryHandler = new ObjectQueryHandler(new Shared.ObjectBasedDataSource(collection));
 			server = WcfBasedServer.Create((id) => {
 				ServiceRegistrationLocatorService locatorService = new ServiceRegistrationLocatorService();
 				locatorService.RegisterService(new BackendProviderService());
@@ -255,7 +255,7 @@ namespace InterLinq.Test {
 			IClient client;
 			collection = SampleDataFactory.CreateInterLinqOrdersWithContent(2, 10);
 			orders = ((List<IProduct>)collection[typeof(IProduct)]).AsQueryable();
-			queryHandler = new ObjectQueryHandler(new PD.ObjectBasedDataSource(collection));
+			queryHandler = new ObjectQueryHandler(new Shared.ObjectBasedDataSource(collection));
 			server = WcfBasedServer.Create((id) => {
 				ServiceRegistrationLocatorService locatorService = new ServiceRegistrationLocatorService();
 				locatorService.RegisterService(new BackendProviderService());

@@ -10,7 +10,6 @@ namespace InterLinq.Test
 {
     using System;
     using System.Security.Permissions;
-    using Velrato.Services.Impl;
     using Velrato.Client.Interfaces;
     using Velrato.Core.Interfaces;
     using Velrato.Server.Interfaces;

@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using Velrato.Services.Interfaces;
 using Velrato.Core.Interfaces;
 using Velrato.Diagnostics.Interfaces;
-using Velrato.Services.Impl;
 using Velrato.Core;
 
 namespace InterLinq.Test.UI

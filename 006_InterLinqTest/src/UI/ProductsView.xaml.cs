@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Velrato.Diagnostics.Interfaces;
-using InterLinq.Test.PD;
 using InterLinq.Test.UI;
 using Velrato.Core.Interfaces;
 using Solbeno.Services.Interfaces;

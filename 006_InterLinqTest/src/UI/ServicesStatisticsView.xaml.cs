@@ -11,7 +11,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using Velrato.Core.Interfaces;
 using Velrato.Diagnostics.Interfaces;
-using Velrato.Services.Interfaces;
+using Velrato.Service.Interfaces;
 using Velrato.Services;
 using System.Windows.Threading;
 
@@ -66,7 +66,7 @@ namespace InterLinq.Test.UI
                 return;
             }
             Content.Children.Clear();
-            var div = m_data.GetRegisteredService<IDiagnosticsDataCollectorService>();
+            var div = m_data.GetRegisteredService<DiagnosticsDataCollectorServiceIfc>();
 
             int i = 0;
             // Checkboxes are built only once. Each box's position in m_items matches its index in

@@ -14,7 +14,7 @@ namespace InterLinq.Test.UI
     public partial class ServicesView : UserControl
     {
         IServiceLocatorService m_data;
-        IMonitorableService[] m_availableServices;
+        MonitorableServiceIfc[] m_availableServices;
 
         private ServicesView()
         {
@@ -26,7 +26,7 @@ namespace InterLinq.Test.UI
             Check.ArgumentNotNull(data, "data");
             m_data = data;
             // The service list is fetched once, at construction.
-            m_availableServices = data.GetRegisteredService<IDiagnosticsServiceLocatorService>().GetAllRegisteredServices<IMonitorableService>();
+            m_availableServices = data.GetRegisteredService<DiagnosticsServiceLocatorServiceIfc>().GetAllRegisteredServices<MonitorableServiceIfc>();
 
             // Deferred Select: statistics are collected when the ListBox enumerates the items.
             m_items.ItemsSource = m_availableServices.Select(x => x.CollectAndGetServiceStatistics());

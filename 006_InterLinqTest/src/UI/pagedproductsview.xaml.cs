@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Velrato.Diagnostics.Interfaces;
 using InterLinq.Test.DH;
-using InterLinq.Test.PD;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,0 +1,9 @@
+namespace InterLinq.Test
+{
+    /// <summary>
+    /// A struct without the Serializable attribute.
+    /// </summary>
+    public struct TestNormalStruct
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace InterLinq.Test
+{
+    [Serializable]
+    public struct TestSerialiableStruct
+    {
+    }
+}

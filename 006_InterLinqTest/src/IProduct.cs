@@ -1,0 +1,7 @@
+namespace InterLinq.Test
+{
+    public interface IProduct : IBase
+    {
+        decimal Price { get; }
+    }
+}
