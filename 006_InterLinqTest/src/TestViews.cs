@@ -72,8 +72,8 @@ namespace InterLinq.Test {
 			GenericView view = new GenericView() { AttachedServiceLocatorService = locatorService };
 			// Two records feed one view, each field under a new name, so the view holds both names
 			// side by side.
-			view.AddDataFromSource(products[0], "Name as ProductName1");
-			view.AddDataFromSource(products[1], "Name as ProductName2");
+			view.AddEntryFromDatasourceToView(products[0], "Name as ProductName1");
+			view.AddEntryFromDatasourceToView(products[1], "Name as ProductName2");
 
 			ProductView productView = new ProductView(view);
 
@@ -158,7 +158,7 @@ namespace InterLinq.Test {
 				Assert.AreEqual(views[0].GetValue<string>("ProductName"), ((IProduct)collection[typeof(IProduct)][0]).Name);
 				// With InterLinq sample data the view is editable. The orthogonal-object test
 				// builds the same query over WPF sample data and expects read-only instead.
-				Assert.IsFalse(views[0].IsReadOnly);
+				Assert.IsFalse(views[0].GetIsReadOnly("ProductName"));
 				views[0].SetValue("ProductName", "Gugus");
 				// Submit the changes in order to check that everything is working.
 				serviceLocator.GetRegisteredService<IChangeHandlerService>().SubmitChanges();
@@ -168,7 +168,7 @@ namespace InterLinq.Test {
 				var queReadOnly = from p in context.Products select new GenericView(new InternalData[] { new InternalData(p, "Name as ProductName") }).AsReadOnly();
 				GenericView[] viewsReadOnly = queReadOnly.ToArray();
 				Assert.AreEqual(viewsReadOnly[0].GetValue<string>("ProductName"), ((IProduct)collection[typeof(IProduct)][0]).Name);
-				Assert.IsTrue(viewsReadOnly[0].IsReadOnly);
+				Assert.IsTrue(viewsReadOnly[0].GetIsReadOnly("ProductName"));
 				// The flag is set only by a NotSupportedException. Any other exception escapes the
 				// test, and a write that succeeds leaves the flag false, which fails the assert.
 				bool fail = false;
@@ -228,7 +228,7 @@ namespace InterLinq.Test {
 				var qu = from p in context.Products select new GenericView(new InternalData[] { new InternalData(p, "Name as ProductName") });
 				GenericView[] views = qu.ToArray();
 				Assert.AreEqual(views[0].GetValue<string>("ProductName"), ((IProduct)collection[typeof(IProduct)][0]).Name);
-				Assert.IsTrue(views[0].IsReadOnly);
+				Assert.IsTrue(views[0].GetIsReadOnly("ProductName"));
 				bool fail = false;
 				try {
 					views[0].SetValue("ProductName", "Gugus");
