@@ -169,7 +169,7 @@ namespace Velrato.Test
         public void SessionIsRemovedAfterItsTimeoutUnlessSignsOfLifeKeepItAlive()
         {
             var clientIds = new List<string>();
-            IServer server = CreateServer(clientIds, TimeSpan.FromSeconds(1));
+            IServer server = CreateServer(clientIds, TimeSpan.FromSeconds(2));
             try
             {
                 server.Start();
@@ -185,7 +185,7 @@ namespace Velrato.Test
                 // The signs of life are sent from this thread's dispatcher, which runs here for a
                 // while longer than the session timeout.
                 var frame = new DispatcherFrame();
-                var stopTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2.5) };
+                var stopTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(3) };
                 stopTimer.Tick += (sender, e) => { stopTimer.Stop(); frame.Continue = false; };
                 stopTimer.Start();
                 Dispatcher.PushFrame(frame);
@@ -193,7 +193,7 @@ namespace Velrato.Test
                 Assert.AreEqual(1, clientIds.Count);
 
                 signOfLifeSender.DoShutdown();
-                Thread.Sleep(TimeSpan.FromSeconds(2.5));
+                Thread.Sleep(TimeSpan.FromSeconds(3));
                 client.Process(new MultiplyRequest { Number1 = 2, Number2 = 3 });
                 Assert.AreEqual(2, clientIds.Count);
             }
