@@ -43,13 +43,13 @@ namespace Velrato.Server
             try
             {
                 m_engine = Invoke(() => createEngineForClient(clientId)).GetAwaiter().GetResult();
+                ((ServiceRegistrationServiceIfc)((RequestHandlerEngine)m_engine).ServiceLocator).RegisterService(this);
             }
             catch
             {
                 End();
                 throw;
             }
-            ((ServiceRegistrationServiceIfc)((RequestHandlerEngine)m_engine).ServiceLocator).RegisterService(this);
             Logger.WriteInformation("Session of " + clientId + " opened");
         }
 
