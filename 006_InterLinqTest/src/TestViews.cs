@@ -9,8 +9,8 @@ using Velrato.Core;
 using Velrato.Profiles.WPF;
 using Velrato.ProcessChains.Interfaces;
 using Velrato.Server;
-using Velrato.Services.Impl;
-using Velrato.Services.Interfaces;
+using Velrato.Services;
+using Solbeno.Services.Interfaces.Requests;
 using Solbeno.Client.Services.Impl;
 using Solbeno.Services.Impl;
 using Solbeno.Services.Interfaces;
@@ -19,7 +19,7 @@ using Solbeno.Types;
 using InterLinq.Objects;
 using InterLinq.Views;
 using InterLinq.Server.Services.Impl;
-using InterLinq.Services.Interfaces;
+using InterLinq.Services.Interface;
 using InterLinq.Services;
 using InterLinq.Velrato;
 using InterLinq.Client;
@@ -72,8 +72,8 @@ namespace InterLinq.Test {
 			GenericView view = new GenericView() { AttachedServiceLocatorService = locatorService };
 			// Two records feed one view, each field under a new name, so the view holds both names
 			// side by side.
-			view.AddDataFromSource(products[0], "Name as ProductName1");
-			view.AddDataFromSource(products[1], "Name as ProductName2");
+			view.AddEntryFromDatasourceToView(products[0], "Name as ProductName1");
+			view.AddEntryFromDatasourceToView(products[1], "Name as ProductName2");
 
 			ProductView productView = new ProductView(view);
 
@@ -110,7 +110,7 @@ namespace InterLinq.Test {
 			IClient client;
 			collection = SampleDataFactory.CreateInterLinqOrdersWithContent(2, 10);
 			orders = ((List<IProduct>)collection[typeof(IProduct)]).AsQueryable();
-			queryHandler = new ObjectQueryHandler(new PD.ObjectBasedDataSource(collection));
+			queryHandler = new ObjectQueryHandler(new Shared.ObjectBasedDataSource(collection));
 			// The factory is called for each id and builds a new locator each time, but every
 			// engine shares the one queryHandler, so all sessions work on the same sample
 			// collection.
@@ -158,7 +158,7 @@ namespace InterLinq.Test {
 				Assert.AreEqual(views[0].GetValue<string>("ProductName"), ((IProduct)collection[typeof(IProduct)][0]).Name);
 				// With InterLinq sample data the view is editable. The orthogonal-object test
 				// builds the same query over WPF sample data and expects read-only instead.
-				Assert.IsFalse(views[0].IsReadOnly);
+				Assert.IsFalse(views[0].GetIsReadOnly("ProductName"));
 				views[0].SetValue("ProductName", "Gugus");
 				// Submit the changes in order to check that everything is working.
 				serviceLocator.GetRegisteredService<IChangeHandlerService>().SubmitChanges();
@@ -168,7 +168,7 @@ namespace InterLinq.Test {
 				var queReadOnly = from p in context.Products select new GenericView(new InternalData[] { new InternalData(p, "Name as ProductName") }).AsReadOnly();
 				GenericView[] viewsReadOnly = queReadOnly.ToArray();
 				Assert.AreEqual(viewsReadOnly[0].GetValue<string>("ProductName"), ((IProduct)collection[typeof(IProduct)][0]).Name);
-				Assert.IsTrue(viewsReadOnly[0].IsReadOnly);
+				Assert.IsTrue(viewsReadOnly[0].GetIsReadOnly("ProductName"));
 				// The flag is set only by a NotSupportedException. Any other exception escapes the
 				// test, and a write that succeeds leaves the flag false, which fails the assert.
 				bool fail = false;
@@ -199,7 +199,7 @@ namespace InterLinq.Test {
 			// plain view is expected to be read-only.
 			collection = SampleDataFactory.CreateWPFOrdersWithContent(2, 10);
 			orders = ((List<IProduct>)collection[typeof(IProduct)]).AsQueryable();
-			queryHandler = new ObjectQueryHandler(new PD.ObjectBasedDataSource(collection));
+			queryHandler = new ObjectQueryHandler(new Shared.ObjectBasedDataSource(collection));
 			server = WcfBasedServer.Create((id) => {
 				ServiceRegistrationLocatorService locatorService = new ServiceRegistrationLocatorService();
 				locatorService.RegisterService(new BackendProviderService());
@@ -228,7 +228,7 @@ namespace InterLinq.Test {
 				var qu = from p in context.Products select new GenericView(new InternalData[] { new InternalData(p, "Name as ProductName") });
 				GenericView[] views = qu.ToArray();
 				Assert.AreEqual(views[0].GetValue<string>("ProductName"), ((IProduct)collection[typeof(IProduct)][0]).Name);
-				Assert.IsTrue(views[0].IsReadOnly);
+				Assert.IsTrue(views[0].GetIsReadOnly("ProductName"));
 				bool fail = false;
 				try {
 					views[0].SetValue("ProductName", "Gugus");
@@ -255,7 +255,7 @@ namespace InterLinq.Test {
 			IClient client;
 			collection = SampleDataFactory.CreateInterLinqOrdersWithContent(2, 10);
 			orders = ((List<IProduct>)collection[typeof(IProduct)]).AsQueryable();
-			queryHandler = new ObjectQueryHandler(new PD.ObjectBasedDataSource(collection));
+			queryHandler = new ObjectQueryHandler(new Shared.ObjectBasedDataSource(collection));
 			server = WcfBasedServer.Create((id) => {
 				ServiceRegistrationLocatorService locatorService = new ServiceRegistrationLocatorService();
 				locatorService.RegisterService(new BackendProviderService());
