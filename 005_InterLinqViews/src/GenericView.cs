@@ -124,6 +124,29 @@ namespace InterLinq.Views
 			}
 		}
 
+		/// <summary>
+		/// A view has no version of its own (its sources have theirs): it stays 0 and every
+		/// previous version matches.
+		/// </summary>
+		public object GetVersion ()
+		{
+			return 0;
+		}
+
+		public bool CurrentVersionMatchs (object previousVersion)
+		{
+			return true;
+		}
+
+		public object IncreaseVersion ()
+		{
+			return 0;
+		}
+
+		public void SetVersion (object o)
+		{
+		}
+
 		private InternalData GetInternalData (string key)
 		{
 			return this.m_internalData.First (data => data.ContainsAlias (key));

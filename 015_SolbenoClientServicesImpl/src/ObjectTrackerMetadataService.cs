@@ -31,8 +31,8 @@ namespace Solbeno.Client.Services.Impl
 
         public EChangeState GetChangeState(object obj)
         {
-            // Objects with no recorded state count as SAME.
-            return MetaDataLocatorService.GetMetadata(obj, "ObjectTrackerMetadataService.ChangedState", EChangeState.SAME);
+            // Objects with no recorded state count as None, i.e. created here and not loaded.
+            return MetaDataLocatorService.GetMetadata(obj, "ObjectTrackerMetadataService.ChangedState", EChangeState.None);
         }
 
         public void SetChangeState(object obj, EChangeState state)

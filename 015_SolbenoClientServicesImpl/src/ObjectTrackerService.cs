@@ -102,7 +102,7 @@ namespace Solbeno.Client.Services.Impl
             var ccs = new ChangeCollectionSet();
             ccs.oidOfCollectionObject = castedobject.Id;
             ccs.fieldContainingCollection = valueKey;
-            ccs.operation = ECollectionChangeOperation.ADD;
+            ccs.operation = ECollectionChangeOperation.Insert;
             ccs.newvalue = castednewobject;
             ObjectTrackerMetadataService.AddChangeSet(castedobject, ccs);
 
@@ -166,7 +166,7 @@ namespace Solbeno.Client.Services.Impl
             var ccs = new ChangeCollectionSet();
             ccs.oidOfCollectionObject = castedobject.Id;
             ccs.fieldContainingCollection = valueKey;
-            ccs.operation = ECollectionChangeOperation.REMOVE;
+            ccs.operation = ECollectionChangeOperation.RemoveAt;
             ccs.indexToOperateOn = index;
             ObjectTrackerMetadataService.AddChangeSet(castedobject, ccs);
             castedobject.AttachedServiceLocatorService.GetRegisteredService<IChangeTrackingStorageService>().

@@ -1,4 +1,5 @@
 using Velrato.Core.Interfaces;
+using Velrato.Utils.Interfaces;
 using Solbeno.Services.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -60,12 +60,6 @@ namespace Solbeno.ProcessChains.ProcessSteps
 
         #endregion Implementation of IService
 
-        /// <summary>
-        /// Per-type field lists; the flattener fills them through FieldInfoLookup, and
-        /// AddObjectData reads them for each type.
-        /// </summary>
-        protected Dictionary<System.Type, List<FieldInfo>> m_FieldInfos = new Dictionary<System.Type, List<FieldInfo>>();
-
         public CachedOriginalDataBase(IServiceLocatorService context, IChangeTrackingCacheService cache)
         {
             ServiceLocatorService = context;
@@ -123,9 +117,7 @@ namespace Solbeno.ProcessChains.ProcessSteps
                     // The object is the key, so a second snapshot of the same object replaces the
                     // first one.
                     sNO[objType][o] = new Dictionary<string, object>();
-                    // Throws KeyNotFoundException if the flattener did not record fields for this
-                    // type.
-                    foreach (var field in m_FieldInfos[objType])
+                    foreach (var field in ObjectHierarchyFlattenerService.FieldInfoLookup[objType])
                     {
                         object value = field.GetValue(o);
                         try

@@ -26,9 +26,6 @@ namespace Solbeno.ProcessChains.ProcessSteps
                 try
                 {
                     var flatTreeService = ObjectHierarchyFlattenerService;
-                    // Hands the shared lookup to the flattener so it records field lists that
-                    // AddObjectData can later read.
-                    flatTreeService.FieldInfoLookup = m_FieldInfos;
                     List<object> flatobjects = flatTreeService.Flatten(item);
                     foreach (var o in flatobjects)
                     {
