@@ -45,6 +45,9 @@ namespace Solbeno.Client.Services.Impl
         public IObjectMappingLocatorService ObjectMappingLocatorService { get; set; }
 
         [ServiceRequest]
+        public IObjectMappingRegisterService ObjectMappingRegisterService { get; set; }
+
+        [ServiceRequest]
         public IRequestRemoteHandlerEngineLocatorService RequestHandlerEngineLocatorService { get; set; }
 
         [ServiceRequest]
@@ -93,12 +96,11 @@ namespace Solbeno.Client.Services.Impl
         }
 
         /// <summary>
-        /// The oid argument is not used; every pending change of non-fully loaded objects is
-        /// returned.
+        /// The pending changes deposited for the object with this id.
         /// </summary>
         public IList<ChangeSet> GetChangesByNonFullyLoadedObjectById(string oid)
         {
-            return CurrentDepositedChangesOfNonFullyLoadedObjects;
+            return CurrentDepositedChangesOfNonFullyLoadedObjects.Where(changeSet => changeSet.oid.ToString() == oid).ToList();
         }
 
         /// <summary>
@@ -206,7 +208,7 @@ namespace Solbeno.Client.Services.Impl
                 };
 
                 // Now iterate over all objects which have to be saved and signalize them the are comitted.
-                foreach (object o in CurrentDepositedObjectsHaveChanges)
+                foreach (object o in CurrentDepositedObjectsHaveChanges.Concat(CurrentDepositedObjectsHaveCollectionChanges))
                 {
                     // Only ISolbenoApplicationObject instances receive the commit signal; other
                     // entries are left untouched.
@@ -221,8 +223,6 @@ namespace Solbeno.Client.Services.Impl
 
                 // We are done now! clear all stuff to avoid reusage of previously add but already saved stuff.
                 CurrentDepositedObjectsHaveToBeAdded.Clear();
-                // The per-object lookup in _ChangeSetByObjectId is not cleared here and keeps its
-                // entries.
                 CurrentDepositedObjectsHaveCollectionChanges.Clear();
                 CurrentDepositedObjectsHaveChanges.Clear();
                 CurrentDepositedChangesOfNonFullyLoadedObjects.Clear();
@@ -232,8 +232,15 @@ namespace Solbeno.Client.Services.Impl
             }
             catch (Exception ex)
             {
-                // Every failure, including the remote call, is routed to the assertion with the
-                // message only, and the pending lists are kept.
+                // A version conflict that the ConflictDetectionHandler resolves is submitted
+                // again with the resolved objects.
+                if (ConflictDetectionHandler != null && ex.Message == VersionConflictMessage && ResolveVersionConflicts())
+                {
+                    SubmitChanges();
+                    return;
+                }
+                // Every other failure, including the remote call, is routed to the assertion with
+                // the message only, and the pending lists are kept.
                 Check.AssertException(false, ex.Message);
             }
         }
@@ -404,9 +411,9 @@ namespace Solbeno.Client.Services.Impl
                     {
                         ISolbenoApplicationObject company = savedObject as ISolbenoApplicationObject;
 
-                        // The state tested belongs to the deposited root obj, not the part, so all
-                        // parts of one root are included or skipped together.
-                        if (states.GetChangeState(obj) == Solbeno.Services.Interfaces.EChangeState.None)
+                        // Only parts created on this side are new; loaded parts the new object
+                        // refers to exist on the server already.
+                        if (states.GetChangeState(savedObject) == Solbeno.Services.Interfaces.EChangeState.None)
                         {
                             NewObjectSet change = new NewObjectSet()
                             {
@@ -420,7 +427,8 @@ namespace Solbeno.Client.Services.Impl
                             Type t = savedObject.GetType();
                             foreach (FieldInfo field in flattener.FieldInfoLookup[t])
                             {
-                                if (field.FieldType == typeof(System.EventHandler) || typeof(Delegate).IsAssignableFrom(field.FieldType)) continue;
+                                // Fields of this side only (locator, strategy, observers) are not sent.
+                                if (field.IsNotSerialized || field.FieldType == typeof(System.EventHandler) || typeof(Delegate).IsAssignableFrom(field.FieldType)) continue;
 
                                 object objectValue = field.GetValue(savedObject);
                                 ((List<KeyValuePair<string, object>>)change.normalcontent).Add(new KeyValuePair<string, object>(field.Name, objectValue));
@@ -533,7 +541,7 @@ namespace Solbeno.Client.Services.Impl
             List<ChangeSet> result = new List<ChangeSet>();
 
             // The cast requires every object in the list to be a SolbenoApplicationObject.
-            foreach (SolbenoApplicationObject changedBusinessObject in CurrentDepositedObjectsHaveChanges)
+            foreach (SolbenoApplicationObject changedBusinessObject in CurrentDepositedObjectsHaveChanges.Distinct())
             {
                 result.AddRange(ObjectTrackerMetadataService.GetChangeSet(changedBusinessObject));
             }
@@ -545,7 +553,7 @@ namespace Solbeno.Client.Services.Impl
         {
             List<ChangeCollectionSet> result = new List<ChangeCollectionSet>();
 
-            foreach (SolbenoApplicationObject changedBusinessObject in CurrentDepositedObjectsHaveCollectionChanges)
+            foreach (SolbenoApplicationObject changedBusinessObject in CurrentDepositedObjectsHaveCollectionChanges.Distinct())
             {
                 result.AddRange(ObjectTrackerMetadataService.GetChangeCollectionSet(changedBusinessObject));
             }
@@ -582,18 +590,38 @@ namespace Solbeno.Client.Services.Impl
 
         /// <summary>
         /// Marking the id invalid first makes the following query fetch fresh data instead of a
-        /// cached copy; Single throws if the id matches no row or several.
+        /// cached copy; Single throws if the id matches no row or several. The server's state then
+        /// takes effect on obj; over unsubmitted local changes the ConflictDetectionHandler, when
+        /// set, decides.
         /// </summary>
         public void RefreshInternal<T>(T obj) where T : SolbenoApplicationObject
         {
-            InterLinq.IQueryHandler queryHandler = QueryHandlerLocatorService.GetQueryHandler();
-
             ISolbenoApplicationObject sobjObj = obj as ISolbenoApplicationObject;
 
             DatahandlerService.MarkObjectAsInvalid(sobjObj.Id);
 
             // Lets simulate a refresh via re-query target object
-            sobjObj = queryHandler.GetTable<T>().Single(o => o.Id == (sobjObj as IIdentifiable).Id);
+            ISolbenoApplicationObject serverObject = ReloadInternal(obj);
+
+            object resolvedObject = serverObject;
+            if (ConflictDetectionHandler != null && ObjectTrackerMetadataService.GetChangeSet(obj).Length > 0)
+            {
+                ConflictDetectionHandler(EAction.Refresh, obj, serverObject, out resolvedObject);
+            }
+            TakeOverResolvedObject(obj, serverObject, resolvedObject);
+        }
+
+        /// <summary>
+        /// Queries the server's current state of obj as an object of its own; obj stays the object
+        /// its id is mapped to. Single throws if the id matches no row or several.
+        /// </summary>
+        public T ReloadInternal<T>(T obj) where T : SolbenoApplicationObject
+        {
+            InterLinq.IQueryHandler queryHandler = QueryHandlerLocatorService.GetQueryHandler();
+
+            T serverObject = queryHandler.GetTable<T>().Single(o => o.Id == (obj as IIdentifiable).Id);
+            ObjectMappingRegisterService.AddMapping(obj.Id, obj);
+            return serverObject;
         }
         #endregion
 
@@ -604,11 +632,69 @@ namespace Solbeno.Client.Services.Impl
         public event _ConflictDetectionHandler ConflictDetectionHandler;
 
         /// <summary>
-        /// Always throws NotImplementedException.
+        /// Whether the server's version of the object differs from the client's.
         /// </summary>
         public bool IsThereaNewVersionAvailableForThisObject(object obj)
         {
-            throw new NotImplementedException();
+            return !((IVersionedObject)Reload(obj)).CurrentVersionMatchs(((IVersionedObject)obj).GetVersion());
+        }
+        #endregion
+
+        #region Version conflicts
+        private const string VersionConflictMessage = "Version Conflict! Can not update object.";
+
+        /// <summary>
+        /// Asks the ConflictDetectionHandler about every changed object the server holds a newer
+        /// version of and lets the object it resolves to take effect; false when there was none.
+        /// </summary>
+        private bool ResolveVersionConflicts()
+        {
+            bool resolvedAny = false;
+            foreach (ISolbenoApplicationObject obj in CurrentDepositedObjectsHaveChanges.ToArray())
+            {
+                var serverObject = (ISolbenoApplicationObject)Reload(obj);
+                if (serverObject.CurrentVersionMatchs(obj.GetVersion()))
+                {
+                    continue;
+                }
+                object resolvedObject;
+                ConflictDetectionHandler(EAction.Update, obj, serverObject, out resolvedObject);
+                TakeOverResolvedObject(obj, serverObject, resolvedObject);
+                resolvedAny = true;
+            }
+            return resolvedAny;
+        }
+
+        /// <summary>
+        /// obj gets the server's version. When another object than obj was chosen, obj takes its
+        /// values and drops its own changes; when obj was chosen, its changes are now made on the
+        /// server's version.
+        /// </summary>
+        private void TakeOverResolvedObject(ISolbenoApplicationObject obj, ISolbenoApplicationObject serverObject, object resolvedObject)
+        {
+            if (resolvedObject != obj)
+            {
+                foreach (var kvp in ((ISolbenoApplicationObject)resolvedObject).GetValues())
+                {
+                    // Through the strategy, so taking over the values is not recorded as a change.
+                    obj.UsedDataHandlingStrategy.SetValue(kvp.Key, kvp.Value);
+                }
+                ObjectTrackerMetadataService.RemoveChangeSets(obj);
+                CurrentDepositedObjectsHaveChanges.Remove(obj);
+            }
+            else
+            {
+                foreach (ChangeSet changeSet in ObjectTrackerMetadataService.GetChangeSet(obj))
+                {
+                    changeSet.version = serverObject.GetVersion();
+                }
+            }
+            obj.SetVersion(serverObject.GetVersion());
+        }
+
+        private object Reload(object obj)
+        {
+            return GetType().GetMethod("ReloadInternal").MakeGenericMethod(new Type[] { obj.GetType() }).Invoke(this, new object[] { obj });
         }
         #endregion
     }

@@ -85,10 +85,10 @@ namespace Solbeno.Client.Services.Impl
         /// </summary>
         public void RemoveChangeSets(object obj)
         {
-            // Only field change sets are cleared; collection change sets remain.
             List<ChangeSet> changeSets
                 = MetaDataLocatorService.GetMetadata<List<ChangeSet>>(obj, "ObjectTrackerMetadataService.ChangeSets", new List<ChangeSet>());
             changeSets.Clear();
+            MetaDataLocatorService.GetMetadata<List<ChangeCollectionSet>>(obj, "ObjectTrackerMetadataService.ChangeCollectionSets", new List<ChangeCollectionSet>()).Clear();
         }
     }
 }

@@ -209,7 +209,7 @@ namespace Solbeno.Client.Services.Impl
         #endregion
 
         /// <summary>
-        /// After a commit only the field change sets are dropped; collection change sets remain.
+        /// After a commit the object's change sets are dropped.
         /// </summary>
         public void DepositeObjectWasCommited(object obj)
         {

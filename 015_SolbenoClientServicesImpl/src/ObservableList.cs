@@ -10,10 +10,17 @@ namespace Solbeno.Client.Services.Impl
     /// A List&lt;T&gt; that reports each add, insert and remove to the observer before it changes
     /// its contents.
     /// </summary>
+    /// <remarks>
+    /// The observer and the parent belong to the side that holds the list: they are neither sent
+    /// nor flattened.
+    /// </remarks>
+    [Serializable]
     public class ObservableList<T> : List<T>, IList<T>
     {
         readonly string m_keyOnParent;
+        [NonSerialized]
         readonly IAppliedChangesOnObjectsCollectorService m_observer;
+        [NonSerialized]
         readonly object m_parent;
 
         public ObservableList(IAppliedChangesOnObjectsCollectorService observer, object parent, string keyOnParent)

@@ -6,9 +6,17 @@ namespace Solbeno.Client.Services.Impl
 {
     public class StandardSerializationDataHandlingStrategyService: Service, ISerializationDataHandlingStrategyService
     {
+        /// <summary>
+        /// The values of the application object by key.
+        /// </summary>
         public Dictionary<string, object> GetDataToTransferFromObject(object obj)
         {
-            throw new NotImplementedException();
+            var data = new Dictionary<string, object>();
+            foreach (var kvp in (obj as ISolbenoApplicationObject).GetValues())
+            {
+                data.Add(kvp.Key, kvp.Value);
+            }
+            return data;
         }
 
         public void RestoreObjectFromTransferedData(object obj, Dictionary<string, object> data)

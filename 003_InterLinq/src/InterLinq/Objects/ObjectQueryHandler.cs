@@ -24,5 +24,19 @@ namespace InterLinq.Objects
         }
 
         #endregion
+
+        #region IBackendProvider Members
+
+        public void AddObject(System.Type t, object obj)
+        {
+            ObjectSource.AddObject(t, obj);
+        }
+
+        public void DeleteObject(System.Type t, object obj)
+        {
+            ObjectSource.DeleteObject(t, obj);
+        }
+
+        #endregion
     }
 }

@@ -12,10 +12,11 @@ namespace InterLinq.Types
 {
     /// <summary>
     /// Only Values, metadata and data are serialized; the helper services are NonSerialized and are
-    /// null after deserialization.
+    /// null after deserialization. It enumerates its Values, so the collection steps of the client
+    /// chain process it like the collection it carries.
     /// </summary>
     [Serializable]
-    public class CollectionTransporter
+    public class CollectionTransporter : IEnumerable
     {
         #region ISerializable
 
@@ -113,6 +114,11 @@ namespace InterLinq.Types
                 Check.AssertException(false, ex.Message + "\n" + ex.StackTrace);
                 throw;
             }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return Values.GetEnumerator();
         }
     }
 }

@@ -53,10 +53,22 @@ namespace Solbeno.ProcessChains.ProcessSteps
         }
         #endregion ObjectHierarchyFlattenerService
 
+        #region SerializationDataHandlingStrategyService
+        private ISerializationDataHandlingStrategyService m_SerializationDataHandlingStrategyService;
+
+        [ServiceRequest]
+        public ISerializationDataHandlingStrategyService SerializationDataHandlingStrategyService
+        {
+            get { return m_SerializationDataHandlingStrategyService; }
+            set { m_SerializationDataHandlingStrategyService = value; }
+        }
+        #endregion SerializationDataHandlingStrategyService
+
         public CollectionMapperStep(IServiceLocatorService ctx)
         {
             ServiceLocatorService = ctx;
             ObjectMappingRegisterService = ctx.GetRegisteredService<IObjectMappingRegisterService>();
+            SerializationDataHandlingStrategyService = ctx.GetRegisteredService<ISerializationDataHandlingStrategyService>();
         }
 
         public CollectionMapperStep()
@@ -78,12 +90,29 @@ namespace Solbeno.ProcessChains.ProcessSteps
                     // registered, but under a key no other side knows.
                     var identifier = toProcess.TransferedMetadata.GetMetadata<string>(obj, "UniqueIdentifier", Guid.NewGuid().ToString());
                     ObjectMappingRegisterService.AddMapping(identifier, obj);
+                    RestoreTransferedData(obj, toProcess.TransferedData, SerializationDataHandlingStrategyService, ServiceLocatorService);
                 }
             }
 
             Monitor.Exit(ObjectMappingRegisterService);
 
             return base.OnProcess(toProcess);
+        }
+
+        /// <summary>
+        /// Gives an arrived application object this side's service locator and its transferred
+        /// data, set through the data handling strategy (which e.g. makes its lists observable).
+        /// </summary>
+        internal static void RestoreTransferedData(object obj, Dictionary<string, Dictionary<string, object>> transferedData,
+            ISerializationDataHandlingStrategyService strategyService, IServiceLocatorService serviceLocator)
+        {
+            var applicationObject = obj as SolbenoApplicationObject;
+            if (applicationObject == null || !transferedData.ContainsKey(applicationObject.Id))
+            {
+                return;
+            }
+            applicationObject.AttachedServiceLocatorService = serviceLocator;
+            strategyService.RestoreObjectFromTransferedData(applicationObject, transferedData[applicationObject.Id]);
         }
     }
 }

@@ -3,6 +3,7 @@ using Velrato.Core.Interfaces;
 using Velrato.Diagnostics.Interfaces;
 using Velrato.Services.Interfaces;
 using Velrato.Services;
+using Velrato.Utils.Interfaces;
 using Solbeno.Services.Interfaces;
 using Solbeno.Serialisation;
 using Solbeno.Types;
@@ -36,10 +37,34 @@ namespace Solbeno.ProcessChains.ProcessSteps
         }
         #endregion ObjectMappingRegisterService
 
+        #region ObjectHierarchyFlattenerService
+        private IObjectHierarchyFlattenerService m_ObjectHierarchyFlattenerService;
+
+        [ServiceRequest]
+        public IObjectHierarchyFlattenerService ObjectHierarchyFlattenerService
+        {
+            get { return m_ObjectHierarchyFlattenerService; }
+            set { m_ObjectHierarchyFlattenerService = value; }
+        }
+        #endregion ObjectHierarchyFlattenerService
+
+        #region SerializationDataHandlingStrategyService
+        private ISerializationDataHandlingStrategyService m_SerializationDataHandlingStrategyService;
+
+        [ServiceRequest]
+        public ISerializationDataHandlingStrategyService SerializationDataHandlingStrategyService
+        {
+            get { return m_SerializationDataHandlingStrategyService; }
+            set { m_SerializationDataHandlingStrategyService = value; }
+        }
+        #endregion SerializationDataHandlingStrategyService
+
         public ObjectMapperStep(IServiceLocatorService ctx)
         {
             ServiceLocatorService = ctx;
             ObjectMappingRegisterService = ctx.GetRegisteredService<IObjectMappingRegisterService>();
+            ObjectHierarchyFlattenerService = ctx.GetRegisteredService<IObjectHierarchyFlattenerService>();
+            SerializationDataHandlingStrategyService = ctx.GetRegisteredService<ISerializationDataHandlingStrategyService>();
         }
 
         public ObjectMapperStep()
@@ -63,6 +88,11 @@ namespace Solbeno.ProcessChains.ProcessSteps
 
             // Adds the object to the shared identity map under that identifier.
             ObjectMappingRegisterService.AddMapping(identifier, toProcess.Value);
+
+            foreach (var obj in ObjectHierarchyFlattenerService.Flatten(toProcess.Value))
+            {
+                CollectionMapperStep.RestoreTransferedData(obj, toProcess.TransferedData, SerializationDataHandlingStrategyService, ServiceLocatorService);
+            }
 
             return base.OnProcess(toProcess);
         }

@@ -1,0 +1,198 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using InterLinq;
+using InterLinq.Client;
+using InterLinq.Objects;
+using Shared;
+using Solbeno.Services.Interfaces;
+using Velrato.Client.Interfaces;
+using Velrato.Core.Interfaces;
+using Velrato.Server;
+
+namespace Solbeno.Test
+{
+    [Serializable]
+    public class TrackedOrder : SolbenoApplicationObject
+    {
+        public string Name
+        {
+            get { return GetValue<string>("Name"); }
+            set { SetValue("Name", value); }
+        }
+
+        public IList<TrackedPosition> Positions
+        {
+            get { return GetValue<IList<TrackedPosition>>("Positions"); }
+            set { SetValue("Positions", value); }
+        }
+    }
+
+    [Serializable]
+    public class TrackedPosition : SolbenoApplicationObject
+    {
+        public int Count
+        {
+            get { return GetValue<int>("Count"); }
+            set { SetValue("Count", value); }
+        }
+    }
+
+    /// <summary>
+    /// Two clients against one server over two orders ("First" with positions 1 and 2, "Second");
+    /// every test gets a fresh server.
+    /// </summary>
+    [TestClass]
+    public class SolbenoTests
+    {
+        private const string Address = "net.tcp://localhost:9883/SolbenoTests";
+        private const string VersionConflict = "Version Conflict! Can not update object.";
+
+        private IServer m_server;
+        private TrackedOrder m_first;
+
+        [TestInitialize]
+        public void StartServer()
+        {
+            m_first = new TrackedOrder { Name = "First", Positions = new List<TrackedPosition> { new TrackedPosition { Count = 1 }, new TrackedPosition { Count = 2 } } };
+            var data = new Dictionary<Type, IList>
+                {
+                    { typeof(TrackedOrder), new List<TrackedOrder> { m_first, new TrackedOrder { Name = "Second", Positions = new List<TrackedPosition>() } } }
+                };
+            var queryHandler = new ObjectQueryHandler(new ObjectBasedDataSource(data));
+            m_server = InterLinqServer.GetVelratoServerForInterLinq(queryHandler, queryHandler,
+                "Solbeno.RequestHandler.Server.Internal.xaml", "Solbeno.RequestHandler.Server.Application.xaml", Address);
+            m_server.Start();
+        }
+
+        [TestCleanup]
+        public void StopServer()
+        {
+            m_server.Stop();
+        }
+
+        private static ClientContext Connect(out IServiceLocatorService serviceLocator)
+        {
+            IClient client;
+            ClientContext context;
+            InterLinqClientFactory.CreateVelratoClientForInterlinq("Solbeno.RequestHandler.Client.xaml", "Solbeno.Profile.Server.xaml", "Solbeno.Profile.Client.xaml",
+                "Solbeno client " + Guid.NewGuid(), Address, out client, out context, out serviceLocator);
+            return context;
+        }
+
+        private static ClientContext Connect(out IChangeHandlerService changeHandler)
+        {
+            IServiceLocatorService serviceLocator;
+            ClientContext context = Connect(out serviceLocator);
+            changeHandler = serviceLocator.GetRegisteredService<IChangeHandlerService>();
+            return context;
+        }
+
+        [TestMethod]
+        public void ASubmittedChangeIsSeenByTheOtherClientAfterRefresh()
+        {
+            IChangeHandlerService changes1, changes2;
+            TrackedOrder order1 = Connect(out changes1).GetData<TrackedOrder>().First();
+            TrackedOrder order2 = Connect(out changes2).GetData<TrackedOrder>().First();
+
+            order1.Name = "Changed";
+            changes1.SubmitChanges();
+            Assert.AreEqual("First", order2.Name);
+
+            changes2.Refresh(order2);
+            Assert.AreEqual("Changed", order2.Name);
+        }
+
+        [TestMethod]
+        public void InsertAndDeleteOnSubmitChangeWhatTheOtherClientLoads()
+        {
+            IChangeHandlerService changes1, changes2;
+            ClientContext context1 = Connect(out changes1);
+            ClientContext context2 = Connect(out changes2);
+
+            changes1.InsertOnSubmit(new TrackedOrder { Name = "Third", Positions = new List<TrackedPosition>() });
+            changes1.DeleteOnSubmit(context1.GetData<TrackedOrder>().First() as ISolbenoApplicationObject);
+            changes1.SubmitChanges();
+
+            CollectionAssert.AreEqual(new[] { "Second", "Third" }, context2.GetData<TrackedOrder>().ToArray().Select(o => o.Name).ToArray());
+        }
+
+        [TestMethod]
+        public void AnElementAddedToAndOneRemovedFromALoadedListArePersisted()
+        {
+            IChangeHandlerService changes1, changes2;
+            TrackedOrder order = Connect(out changes1).GetData<TrackedOrder>().First();
+
+            order.Positions.Add(new TrackedPosition { Count = 3 });
+            order.Positions.RemoveAt(0);
+            changes1.SubmitChanges();
+
+            CollectionAssert.AreEqual(new[] { 2, 3 }, Connect(out changes2).GetData<TrackedOrder>().First().Positions.Select(p => p.Count).ToArray());
+        }
+
+        [TestMethod]
+        public void AStaleSubmitThrowsAndTheConflictHandlerResolvesItAtSubmitAndAtRefresh()
+        {
+            IChangeHandlerService changes1, changes2;
+            TrackedOrder order1 = Connect(out changes1).GetData<TrackedOrder>().First();
+            TrackedOrder order2 = Connect(out changes2).GetData<TrackedOrder>().First();
+
+            order1.Name = "By client 1";
+            changes1.SubmitChanges();
+            order2.Name = "By client 2";
+            try
+            {
+                changes2.SubmitChanges();
+                Assert.Fail("a stale submit must fail");
+            }
+            catch (Exception ex)
+            {
+                Assert.AreEqual(VersionConflict, ex.Message);
+            }
+
+            // At submit the handler keeps the client's object, so its change goes through.
+            var actions = new List<EAction>();
+            changes2.ConflictDetectionHandler += delegate(EAction action, object clientVersion, object serverVersion, out object resolvedObject)
+            {
+                actions.Add(action);
+                resolvedObject = action == EAction.Update ? clientVersion : serverVersion;
+            };
+            changes2.SubmitChanges();
+            changes1.Refresh(order1);
+            Assert.AreEqual("By client 2", order1.Name);
+
+            // At a refresh over a local change it takes the server's object.
+            order2.Name = "Not submitted";
+            changes2.Refresh(order2);
+            Assert.AreEqual("By client 2", order2.Name);
+            CollectionAssert.AreEqual(new[] { EAction.Update, EAction.Refresh }, actions);
+        }
+
+        [TestMethod]
+        public void TheNewVersionCheckAnswersBothWays()
+        {
+            IChangeHandlerService changes1, changes2;
+            TrackedOrder order1 = Connect(out changes1).GetData<TrackedOrder>().First();
+            TrackedOrder order2 = Connect(out changes2).GetData<TrackedOrder>().First();
+
+            Assert.IsFalse(changes2.IsThereaNewVersionAvailableForThisObject(order2));
+            order1.Name = "Changed";
+            changes1.SubmitChanges();
+            Assert.IsTrue(changes2.IsThereaNewVersionAvailableForThisObject(order2));
+        }
+
+        [TestMethod]
+        public void AChangeDepositedByIdShowsOnTheObjectAsItLoads()
+        {
+            IServiceLocatorService serviceLocator;
+            ClientContext context = Connect(out serviceLocator);
+
+            serviceLocator.GetRegisteredService<IAppliedChangesOnObjectsCollectorService>()
+                .DepositeValueChangedByObjectIdEntry("Name", "Deposited", m_first.Id, typeof(TrackedOrder), m_first.GetVersion());
+
+            Assert.AreEqual("Deposited", context.GetData<TrackedOrder>().First().Name);
+        }
+    }
+}
