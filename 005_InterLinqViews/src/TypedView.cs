@@ -13,18 +13,18 @@ namespace InterLinq.Views
 	/// </summary>
 	public class TypedView : ISolbenoApplicationObject, INotifyPropertyChanged, IIdentifiable, IVersionedObject
 	{
-		private GenericView m_dataContainer;
+		private ISolbenoApplicationObject m_dataContainer;
 
 		public GenericView UsedGenericView {
 			get {
-				return this.m_dataContainer;
+				return this.m_dataContainer as GenericView;
 			}
 			private set {
 				this.m_dataContainer = value;
 			}
 		}
 
-		public TypedView (GenericView dataContainer)
+		public TypedView (ISolbenoApplicationObject dataContainer)
 		{
 			this.m_dataContainer = dataContainer;
 		}
