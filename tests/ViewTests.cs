@@ -52,8 +52,7 @@ namespace Tests
 
         /// <summary>
         /// 001's join: each car with its owner (the car without one drops out); reversing the car
-        /// names through the typed views and submitting renames the cars on the server, as the next
-        /// query shows.
+        /// names through the typed views and submitting renames the server's cars.
         /// </summary>
         [TestMethod]
         public void AJoinedViewEditedAndSubmittedRenamesTheCarsOnTheServer()
@@ -86,7 +85,7 @@ namespace Tests
                 }
                 serviceLocator.GetRegisteredService<IChangeHandlerService>().SubmitChanges();
 
-                CollectionAssert.AreEquivalent(new[] { "floG", "oloP", "Mini" }, context.GetData<Car>().ToArray().Select(c => c.Name).ToArray());
+                CollectionAssert.AreEquivalent(new[] { "floG", "oloP", "Mini" }, ((List<Car>)data[typeof(Car)]).Select(c => c.Name).ToArray());
             }
             finally
             {
