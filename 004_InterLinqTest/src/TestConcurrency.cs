@@ -371,7 +371,7 @@ namespace InterLinq.Test
                   Assert.AreEqual(p.Name, value);
                 }
               }
-              Velrato.Diagnostics.Interfaces.Logger.WriteInformation("All objects are set to:" + value);
+              global::Velrato.Diagnostics.Interfaces.Logger.WriteInformation("All objects are set to:" + value);
             }
           });
           return reader;

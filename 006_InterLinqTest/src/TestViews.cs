@@ -138,7 +138,7 @@ namespace InterLinq.Test {
 				client.ProcessLocal(new WpfBasedProfileLoadRequest("Profile", @"CacheBasedLazyLoadProfile.xaml"));
 				// The remote engine locator is not registered by hand here, so this call comes
 				// after the profiles are loaded.
-				serviceLocator.GetRegisteredService<Velrato.Core.Internal.IRequestRemoteHandlerEngineLocatorService>().SetRemoteEngine(client);
+				serviceLocator.GetRegisteredService<global::Velrato.Core.Internal.IRequestRemoteHandlerEngineLocatorService>().SetRemoteEngine(client);
 				DH.SampleDataContext context = new DH.SampleDataContext(new InterLinqQueryHandler(new InterLinqQueryProvider(new VelratoBasedLinqQueryGateway(serviceLocator, client))));
 				// The client query handler is registered before dependencies are resolved, so that
 				// step can see it.
@@ -216,7 +216,7 @@ namespace InterLinq.Test {
 				client.Connect();
 				client.Process(new WpfBasedProfileLoadRequest("Profile", @"CacheBasedLazyLoadProfile_Server.xaml"));
 				client.ProcessLocal(new WpfBasedProfileLoadRequest("Profile", @"CacheBasedLazyLoadProfile.xaml"));
-				serviceLocator.GetRegisteredService<Velrato.Core.Internal.IRequestRemoteHandlerEngineLocatorService>().SetRemoteEngine(client);
+				serviceLocator.GetRegisteredService<global::Velrato.Core.Internal.IRequestRemoteHandlerEngineLocatorService>().SetRemoteEngine(client);
 				DH.SampleDataContext context = new DH.SampleDataContext(new InterLinqQueryHandler(new InterLinqQueryProvider(new VelratoBasedLinqQueryGateway(serviceLocator, client))));
 				serviceLocator.RegisterService(new QueryHandlerLocatorService() { QueryHandler = context.QueryHandler });
 				client.Process(new ResolveServicesDependenciesRequest());
@@ -272,7 +272,7 @@ namespace InterLinq.Test {
 				client.Connect();
 				client.Process(new WpfBasedProfileLoadRequest("Profile", @"CacheBasedLazyLoadProfile_Server.xaml"));
 				client.ProcessLocal(new WpfBasedProfileLoadRequest("Profile", @"CacheBasedLazyLoadProfile.xaml"));
-				serviceLocator.GetRegisteredService<Velrato.Core.Internal.IRequestRemoteHandlerEngineLocatorService>().SetRemoteEngine(client);
+				serviceLocator.GetRegisteredService<global::Velrato.Core.Internal.IRequestRemoteHandlerEngineLocatorService>().SetRemoteEngine(client);
 				DH.SampleDataContext context = new DH.SampleDataContext(new InterLinqQueryHandler(new InterLinqQueryProvider(new VelratoBasedLinqQueryGateway(serviceLocator, client))));
 				serviceLocator.RegisterService(new QueryHandlerLocatorService() { QueryHandler = context.QueryHandler });
 				client.Process(new ResolveServicesDependenciesRequest());
