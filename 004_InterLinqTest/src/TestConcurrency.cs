@@ -6,14 +6,12 @@ using InterLinq.Client;
 using InterLinq.Objects;
 using Shared;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using Prototyp1.Base;
 using Velrato.Core;
 using Velrato.Core.Interfaces;
-using Velrato.Core.Services.Interfaces;
 using Velrato.Server;
+using Velrato.Client.Interfaces;
 using Velrato.Services.Interfaces;
 using Solbeno.Services.Interfaces;
-using Velrato.Configuration.Discovery;
 using InterLinq.Base;
 using Velrato.Diagnostics.Interfaces;
 

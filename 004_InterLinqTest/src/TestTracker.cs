@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Velrato.Client;
+using Velrato.Client.Interfaces;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Velrato.Services;
 using InterLinq.Client;

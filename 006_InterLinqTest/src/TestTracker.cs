@@ -14,6 +14,7 @@ using Solbeno.Client.Services.Impl;
 using Velrato.Services;
 using Solbeno.Services.Interfaces.Requests;
 using Velrato.Client;
+using Velrato.Client.Interfaces;
 using Velrato.Core;
 using Velrato.Core.Interfaces;
 using Velrato.Profiles.WPF;

@@ -10,9 +10,6 @@ namespace InterLinq.Test
 {
     using System;
     using System.Security.Permissions;
-    using Velrato.Client.Interfaces;
-    using Velrato.Core.Interfaces;
-    using Velrato.Server.Interfaces;
     using System.Collections.Generic;
 
     public class WPFTestHelper
