@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Velrato.Services.Interfaces;
 using Velrato.Services;

@@ -10,7 +10,6 @@ using Solbeno.Services.Interfaces;
 using Solbeno.Types;
 using InterLinq.Base;
 using InterLinq.Services.Interface;
-using Utils;
 
 namespace Solbeno.Server.Services.Impl
 {

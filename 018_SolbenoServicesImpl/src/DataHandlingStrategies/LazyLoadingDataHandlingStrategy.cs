@@ -1,4 +1,3 @@
-using System;
 using Solbeno.Services.Interfaces;
 
 namespace Solbeno.Services.Impl

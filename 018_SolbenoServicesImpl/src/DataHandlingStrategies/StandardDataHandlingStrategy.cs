@@ -1,5 +1,3 @@
-using System;
-
 namespace Solbeno.Services.Interfaces
 {
     /// <summary>
