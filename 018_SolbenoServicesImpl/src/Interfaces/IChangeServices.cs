@@ -74,6 +74,10 @@ namespace Solbeno.Services.Interfaces
         IList<object> CurrentDepositedObjectsHaveChanges { get; }
 
         IList<object> CurrentDepositedObjectsHaveCollectionChanges { get; }
+
+        IList<object> CurrentDepositedObjectsHaveToBeAdded { get; }
+
+        IList<object> CurrentDepositedObjectsShouldDeleted { get; }
     }
 
     /// <summary>
