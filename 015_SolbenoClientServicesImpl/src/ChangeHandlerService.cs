@@ -223,6 +223,8 @@ namespace Solbeno.Client.Services.Impl
 
                 // We are done now! clear all stuff to avoid reusage of previously add but already saved stuff.
                 CurrentDepositedObjectsHaveToBeAdded.Clear();
+                // The per-object lookup in _ChangeSetByObjectId is not cleared here and keeps its
+                // entries.
                 CurrentDepositedObjectsHaveCollectionChanges.Clear();
                 CurrentDepositedObjectsHaveChanges.Clear();
                 CurrentDepositedChangesOfNonFullyLoadedObjects.Clear();
