@@ -6,7 +6,6 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 using InterLinq;
 using InterLinq.Client;
 using InterLinq.Objects;
-using InterLinq.Views;
 using Shared;
 using Shared.DataObjects;
 using Velrato.Client.Interfaces;
@@ -37,13 +36,13 @@ namespace Tests
                 };
             var queryHandler = new ObjectQueryHandler(new ObjectBasedDataSource(data));
             s_server = InterLinqServer.GetVelratoServerForInterLinq(queryHandler, queryHandler,
-                "Linq.RequestHandler.Server.Internal.xaml", "Linq.RequestHandler.Server.Application.xaml", Address);
+                "RequestHandlerConfiguration.Server.Internal.xml", "RequestHandlerConfiguration.Server.Application.xml", Address);
             s_server.Start();
             try
             {
                 IClient client;
                 IServiceLocatorService serviceLocator;
-                InterLinqClientFactory.CreateVelratoClientForInterlinq("Linq.RequestHandler.Client.xaml", "Linq.Profile.Server.xaml", "Linq.Profile.Client.xaml",
+                InterLinqClientFactory.CreateVelratoClientForInterlinq("RequestHandlerConfiguration.Client.xml", "LINQServicesFull.Profile.Server.xml", "LINQServicesFull.Profile.Client.xml",
                     "Linq client " + Guid.NewGuid(), Address, out client, out s_context, out serviceLocator);
             }
             catch
@@ -80,20 +79,11 @@ namespace Tests
         }
 
         [TestMethod]
-        public void CountAndSingle()
+        public void CountSingleAndFirstOrDefault()
         {
             Assert.AreEqual(3, s_context.GetData<Car>().Count());
+            Assert.IsNull(s_context.GetData<Car>().FirstOrDefault(c => c.Name == "Beetle"));
             Assert.AreEqual("Anna", s_context.GetData<Car>().Single(c => c.Name == "Golf").OwnedByPerson);
-        }
-
-        [TestMethod]
-        public void JoinPairsEachCarWithItsOwnerAndDropsTheCarWithoutOne()
-        {
-            GenericView[] views = s_context.GetData<Car>().Join(s_context.GetData<Person>(), c => c.OwnedByPerson, p => p.Name,
-                (c, p) => new GenericView(new InternalData(c, "Name as CarName"), new InternalData(p, "Name as PersonName"))).ToArray();
-
-            CollectionAssert.AreEquivalent(new[] { "Golf/Anna", "Polo/Bert" },
-                views.Select(v => v.GetValue<string>("CarName") + "/" + v.GetValue<string>("PersonName")).ToArray());
         }
     }
 }

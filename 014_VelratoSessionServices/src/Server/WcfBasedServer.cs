@@ -112,8 +112,15 @@ namespace Velrato.Server
             return binding;
         }
 
+        /// <summary>
+        /// A null answer (a query's FirstOrDefault without a match) travels as no bytes.
+        /// </summary>
         internal static byte[] Serialize(object value)
         {
+            if (value == null)
+            {
+                return new byte[0];
+            }
             using (var stream = new MemoryStream())
             {
                 new BinaryFormatter().Serialize(stream, value);
@@ -123,6 +130,10 @@ namespace Velrato.Server
 
         internal static object Deserialize(byte[] data)
         {
+            if (data.Length == 0)
+            {
+                return null;
+            }
             using (var stream = new MemoryStream(data))
             {
                 return new BinaryFormatter().Deserialize(stream);
