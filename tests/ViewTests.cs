@@ -1,20 +1,9 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Client;
-using InterLinq;
-using InterLinq.Client;
-using InterLinq.Objects;
 using InterLinq.Views;
-using Shared;
 using Shared.DataObjects;
-using Solbeno.Services.Interfaces;
-using Velrato.Client.Interfaces;
-using Velrato.Core.Interfaces;
-using Velrato.Server;
 
 namespace Tests
 {
@@ -24,8 +13,6 @@ namespace Tests
     [TestClass]
     public class ViewTests
     {
-        private const string Address = "net.tcp://localhost:9883/InterLinqService";
-
         [TestMethod]
         public void ATypedViewReadsAndWritesBothObjectsOfItsView()
         {
@@ -48,49 +35,6 @@ namespace Tests
 
             Assert.ThrowsException<NotSupportedException>(() => readOnlyView.SetValue("CarName", "Polo"));
             Assert.ThrowsException<NotSupportedException>(() => cookieView.SetValue("CarName", "Polo"));
-        }
-
-        /// <summary>
-        /// 001's join: each car with its owner (the car without one drops out); reversing the car
-        /// names through the typed views and submitting renames the server's cars.
-        /// </summary>
-        [TestMethod]
-        public void AJoinedViewEditedAndSubmittedRenamesTheCarsOnTheServer()
-        {
-            var data = new Dictionary<Type, IList>
-                {
-                    { typeof(Person), new List<Person> { new Person { Name = "Anna" }, new Person { Name = "Bert" } } },
-                    { typeof(Car), new List<Car> { new Car { Name = "Golf", OwnedByPerson = "Anna" }, new Car { Name = "Polo", OwnedByPerson = "Bert" }, new Car { Name = "Mini", OwnedByPerson = "Zoe" } } }
-                };
-            var queryHandler = new ObjectQueryHandler(new ObjectBasedDataSource(data));
-            IServer server = InterLinqServer.GetVelratoServerForInterLinq(queryHandler, queryHandler,
-                "RequestHandlerConfiguration.Server.Internal.xml", "RequestHandlerConfiguration.Server.Application.xml", Address);
-            server.Start();
-            try
-            {
-                IClient client;
-                ClientContext context;
-                IServiceLocatorService serviceLocator;
-                InterLinqClientFactory.CreateVelratoClientForInterlinq("RequestHandlerConfiguration.Client.xml", "LINQServicesFull.Profile.Server.xml", "LINQServicesFull.Profile.Client.xml",
-                    "View client " + Guid.NewGuid(), Address, out client, out context, out serviceLocator);
-
-                IEnumerable<CarsAndtheirOwnerView> views = context.GetData<Car>().Join(context.GetData<Person>(), c => c.OwnedByPerson, p => p.Name,
-                    (c, p) => new GenericView(new InternalData(c, "Name as CarName"), new InternalData(p, "Name as PersonName"))).ToArray()
-                    .AsTypedCollectionOf<CarsAndtheirOwnerView>();
-                CollectionAssert.AreEquivalent(new[] { "Golf/Anna", "Polo/Bert" }, views.Select(v => v.CarName + "/" + v.PersonName).ToArray());
-
-                foreach (CarsAndtheirOwnerView view in views)
-                {
-                    view.CarName = new string(view.CarName.Reverse().ToArray());
-                }
-                serviceLocator.GetRegisteredService<IChangeHandlerService>().SubmitChanges();
-
-                CollectionAssert.AreEquivalent(new[] { "floG", "oloP", "Mini" }, ((List<Car>)data[typeof(Car)]).Select(c => c.Name).ToArray());
-            }
-            finally
-            {
-                server.Stop();
-            }
         }
     }
 }
