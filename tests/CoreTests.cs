@@ -54,7 +54,7 @@ namespace Tests
     {
         private static RequestHandlerEngine CreateEngine(ServiceRegistrationLocatorService locator)
         {
-            return RequestHandlerEngine.Create(locator, RequestHandlerLoader.Load("Core.RequestHandler.xaml"));
+            return RequestHandlerEngine.Create(locator, RequestHandlerLoader.Load("RequestHandlerConfiguration.Client.xml"));
         }
 
         [TestMethod]

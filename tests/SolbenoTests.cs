@@ -63,7 +63,7 @@ namespace Solbeno.Test
                 };
             var queryHandler = new ObjectQueryHandler(new ObjectBasedDataSource(data));
             m_server = InterLinqServer.GetVelratoServerForInterLinq(queryHandler, queryHandler,
-                "Solbeno.RequestHandler.Server.Internal.xaml", "Solbeno.RequestHandler.Server.Application.xaml", Address);
+                "RequestHandlerConfiguration.Server.Internal.xml", "RequestHandlerConfiguration.Server.Application.xml", Address);
             m_server.Start();
         }
 
@@ -77,7 +77,7 @@ namespace Solbeno.Test
         {
             IClient client;
             ClientContext context;
-            InterLinqClientFactory.CreateVelratoClientForInterlinq("Solbeno.RequestHandler.Client.xaml", "Solbeno.Profile.Server.xaml", "Solbeno.Profile.Client.xaml",
+            InterLinqClientFactory.CreateVelratoClientForInterlinq("RequestHandlerConfiguration.Client.xml", "LINQServicesFull.Profile.Server.xml", "LINQServicesFull.Profile.Client.xml",
                 "Solbeno client " + Guid.NewGuid(), Address, out client, out context, out serviceLocator);
             return context;
         }

@@ -47,7 +47,7 @@ namespace Velrato.Test
         /// </summary>
         private static IClient CreateClient(string clientId, ServiceRegistrationLocatorService serviceLocator)
         {
-            IClient client = WcfBasedClient.Create(clientId, RequestHandlerEngine.Create(serviceLocator, RequestHandlerLoader.Load("Wcf.RequestHandler.Client.xaml")), Address);
+            IClient client = WcfBasedClient.Create(clientId, RequestHandlerEngine.Create(serviceLocator, RequestHandlerLoader.Load("RequestHandlerConfiguration.Client.xml")), Address);
             client.Connect();
             serviceLocator.GetRegisteredService<IRequestRemoteHandlerEngineLocatorService>().SetRemoteEngine(client);
             return client;
