@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 
 namespace InterLinq.Views
 {
@@ -47,7 +48,7 @@ namespace InterLinq.Views
 		/// </summary>
 		internal object GetValue (string alias)
 		{
-			return this.m_source.GetType ().GetProperty (this.m_fields [Array.IndexOf (this.m_aliases, alias)]).GetValue (this.m_source, null);
+			return this.GetProperty (alias).GetValue (this.m_source, null);
 		}
 
 		/// <summary>
@@ -55,7 +56,12 @@ namespace InterLinq.Views
 		/// </summary>
 		internal void SetValue (string alias, object value)
 		{
-			this.m_source.GetType ().GetProperty (this.m_fields [Array.IndexOf (this.m_aliases, alias)]).SetValue (this.m_source, value, null);
+			this.GetProperty (alias).SetValue (this.m_source, value, null);
+		}
+
+		private PropertyInfo GetProperty (string alias)
+		{
+			return this.m_source.GetType ().GetProperty (this.m_fields [Array.IndexOf (this.m_aliases, alias)]);
 		}
 	}
 }
