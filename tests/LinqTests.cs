@@ -62,6 +62,7 @@ namespace Tests
         public void GetDataListsThePersons()
         {
             CollectionAssert.AreEquivalent(new[] { "Anna", "Bert", "Cleo" }, s_context.GetData<Person>().ToArray().Select(p => p.Name).ToArray());
+            Assert.AreEqual("could not found data for type: System.String", Assert.ThrowsException<Exception>(() => s_context.GetData<string>().ToArray()).Message);
         }
 
         [TestMethod]

@@ -41,8 +41,8 @@ namespace Solbeno.Test
     }
 
     /// <summary>
-    /// Two clients against one server over two orders ("First" with positions 1 and 2, "Second");
-    /// every test gets a fresh server.
+    /// Two clients against one server over two orders ("First" with positions 1 and 2, "Second"),
+    /// kept under the interface and queried by their class; every test gets a fresh server.
     /// </summary>
     [TestClass]
     public class SolbenoTests
@@ -59,7 +59,7 @@ namespace Solbeno.Test
             m_first = new TrackedOrder { Name = "First", Positions = new List<TrackedPosition> { new TrackedPosition { Count = 1 }, new TrackedPosition { Count = 2 } } };
             var data = new Dictionary<Type, IList>
                 {
-                    { typeof(TrackedOrder), new List<TrackedOrder> { m_first, new TrackedOrder { Name = "Second", Positions = new List<TrackedPosition>() } } }
+                    { typeof(ISolbenoApplicationObject), new List<ISolbenoApplicationObject> { m_first, new TrackedOrder { Name = "Second", Positions = new List<TrackedPosition>() } } }
                 };
             var queryHandler = new ObjectQueryHandler(new ObjectBasedDataSource(data));
             m_server = InterLinqServer.GetVelratoServerForInterLinq(queryHandler, queryHandler,
@@ -112,11 +112,16 @@ namespace Solbeno.Test
             ClientContext context1 = Connect(out changes1);
             ClientContext context2 = Connect(out changes2);
 
+            // A query by the derived type, as a refresh makes, before the insert and the delete.
+            TrackedOrder first = context1.GetData<TrackedOrder>().First();
+            changes1.Refresh(first);
             changes1.InsertOnSubmit(new TrackedOrder { Name = "Third", Positions = new List<TrackedPosition>() });
-            changes1.DeleteOnSubmit(context1.GetData<TrackedOrder>().First() as ISolbenoApplicationObject);
+            changes1.DeleteOnSubmit(first);
             changes1.SubmitChanges();
 
             CollectionAssert.AreEqual(new[] { "Second", "Third" }, context2.GetData<TrackedOrder>().ToArray().Select(o => o.Name).ToArray());
+            // The list registered under the interface changed too.
+            CollectionAssert.AreEqual(new[] { "Second", "Third" }, context2.GetData<ISolbenoApplicationObject>().ToArray().Select(o => ((TrackedOrder)o).Name).ToArray());
         }
 
         [TestMethod]
@@ -127,9 +132,15 @@ namespace Solbeno.Test
 
             order.Positions.Add(new TrackedPosition { Count = 3 });
             order.Positions.RemoveAt(0);
+            order.Positions.Insert(0, new TrackedPosition { Count = 4 });
+            order.Positions[1] = new TrackedPosition { Count = 5 };
             changes1.SubmitChanges();
 
-            CollectionAssert.AreEqual(new[] { 2, 3 }, Connect(out changes2).GetData<TrackedOrder>().First().Positions.Select(p => p.Count).ToArray());
+            CollectionAssert.AreEqual(new[] { 4, 5, 3 }, Connect(out changes2).GetData<TrackedOrder>().First().Positions.Select(p => p.Count).ToArray());
+
+            order.Positions.Clear();
+            changes1.SubmitChanges();
+            Assert.AreEqual(0, Connect(out changes2).GetData<TrackedOrder>().First().Positions.Count);
         }
 
         [TestMethod]

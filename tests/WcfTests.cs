@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -61,15 +62,18 @@ namespace Velrato.Test
             try
             {
                 server.Start();
-                IClient client1 = CreateClient("Client 1", new ServiceRegistrationLocatorService());
-                IClient client2 = CreateClient("Client 2", new ServiceRegistrationLocatorService());
+                // More clients held open at once than the ten sessions Mono's host admits by default.
+                string[] ids = Enumerable.Range(1, 12).Select(i => "Client " + i).ToArray();
+                IClient[] clients = ids.Select(id => CreateClient(id, new ServiceRegistrationLocatorService())).ToArray();
 
-                Assert.AreEqual(6.0, client1.Process(new MultiplyRequest { Number1 = 2, Number2 = 3 }));
-                Assert.AreEqual(20.0, client2.Process(new MultiplyRequest { Number1 = 4, Number2 = 5 }));
-                Assert.AreEqual(42.0, client1.Process(new MultiplyRequest { Number1 = 6, Number2 = 7 }));
+                for (int i = 0; i < clients.Length; i++)
+                {
+                    Assert.AreEqual(2.0 * i, clients[i].Process(new MultiplyRequest { Number1 = 2, Number2 = i }));
+                }
+                Assert.AreEqual(42.0, clients[0].Process(new MultiplyRequest { Number1 = 6, Number2 = 7 }));
 
                 // The second request of client 1 goes to the engine made for its first.
-                CollectionAssert.AreEqual(new[] { "Client 1", "Client 2" }, clientIds);
+                CollectionAssert.AreEqual(ids, clientIds);
             }
             finally
             {

@@ -29,9 +29,8 @@ namespace Shared
 
         /// <summary>
         /// When no list is registered under T itself, the first registered type that T derives from
-        /// or implements is copied into a new List&lt;T&gt; and cached under T, so later calls for
-        /// T return that copy; objects added to the source list afterwards are not seen through T's
-        /// cached list.
+        /// or implements is copied into a new List&lt;T&gt;, which is not kept, so adds and deletes
+        /// still land in the registered list.
         /// </summary>
         public IEnumerable<T> GetObjects<T>()
         {
@@ -49,10 +48,7 @@ namespace Shared
                         {
                             l.Add((T)o);
                         }
-                        m_data.Add(typeof(T), l);
-                        // The recursive call now hits the cached entry for T and returns
-                        // immediately.
-                        return GetObjects<T>();
+                        return l;
                     }
                 }
             }

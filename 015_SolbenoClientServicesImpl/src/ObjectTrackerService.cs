@@ -90,7 +90,22 @@ namespace Solbeno.Client.Services.Impl
         public void DepositeObjectAddedEntry(object addedValue, object forObject, string valueKey)
         {
             Logger.WriteDebug("AddItem");
+            DepositeObjectAdded(ECollectionChangeOperation.Insert, 0, addedValue, forObject, valueKey);
+            if (Add != null) Add(this, new EventArgs());
+        }
 
+        /// <summary>
+        /// Records an insert at the index as DepositeObjectAddedEntry records an add.
+        /// </summary>
+        public void DepositeObjectAddedAtEntry(int index, object addedValue, object forObject, string valueKey)
+        {
+            Logger.WriteDebug("InsertItem");
+            DepositeObjectAdded(ECollectionChangeOperation.InsertAt, index, addedValue, forObject, valueKey);
+            if (Insert != null) Insert(this, new EventArgs());
+        }
+
+        private void DepositeObjectAdded(ECollectionChangeOperation operation, int index, object addedValue, object forObject, string valueKey)
+        {
             var castedobject = forObject as ISolbenoApplicationObject;
 
             var castednewobject = addedValue as ISolbenoApplicationObject;
@@ -102,7 +117,8 @@ namespace Solbeno.Client.Services.Impl
             var ccs = new ChangeCollectionSet();
             ccs.oidOfCollectionObject = castedobject.Id;
             ccs.fieldContainingCollection = valueKey;
-            ccs.operation = ECollectionChangeOperation.Insert;
+            ccs.operation = operation;
+            ccs.indexToOperateOn = index;
             ccs.newvalue = castednewobject;
             ObjectTrackerMetadataService.AddChangeSet(castedobject, ccs);
 
@@ -127,16 +143,6 @@ namespace Solbeno.Client.Services.Impl
                 castedobject.AttachedServiceLocatorService;
             castedobject.AttachedServiceLocatorService.GetRegisteredService<IChangeTrackingStorageService>().
                 CurrentDepositedObjectsHaveCollectionChanges.Add(castedobject);
-            if (Add != null) Add(this, new EventArgs());
-        }
-
-        /// <summary>
-        /// Only logs and raises the event; an insert leaves no change set.
-        /// </summary>
-        public void DepositeObjectAddedAtEntry(int index, object addedValue, object forObject, string valueKey)
-        {
-            Logger.WriteDebug("InsertItem");
-            if (Insert != null) Insert(this, new EventArgs());
         }
 
         public void DepositeObjectRemovedEntry(object removedValue, object forObject, string valueKey)

@@ -106,9 +106,11 @@ namespace Solbeno.Client.Services.Impl
         T IList<T>.this[Int32 index]
         {
             get { return base[index]; }
-            // The indexer setter writes straight to the base list, so replacing an item is never
-            // reported.
-            set { base[index] = value; }
+            set
+            {
+                RemoveAt(index);
+                Insert(index, value);
+            }
         }
 
         #endregion
@@ -122,8 +124,10 @@ namespace Solbeno.Client.Services.Impl
 
         void ICollection<T>.Clear()
         {
-            // Clear is not reported, so emptying the list leaves no removal records.
-            Clear();
+            while (Count > 0)
+            {
+                RemoveAt(Count - 1);
+            }
         }
 
         Boolean ICollection<T>.Contains(T item)

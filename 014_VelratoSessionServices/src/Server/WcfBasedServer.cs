@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Threading.Tasks;
 using Velrato.Core.Interfaces;
 using Velrato.Diagnostics.Interfaces;
@@ -44,6 +46,8 @@ namespace Velrato.Server
         public void Start()
         {
             m_host = new ServiceHost(this);
+            // Mono's host admits ten sessions at once unless told otherwise.
+            m_host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1000 });
             m_host.AddServiceEndpoint(typeof(IRequestHandlerService), CreateBinding(), m_address);
             m_host.Open();
             Logger.WriteInformation("Server listens on " + m_address);
@@ -82,6 +86,11 @@ namespace Velrato.Server
             }
             catch (Exception e)
             {
+                // A check that fails inside a call made by reflection keeps its own message.
+                while (e is TargetInvocationException && e.InnerException != null)
+                {
+                    e = e.InnerException;
+                }
                 throw new FaultException<string>(e.Message, e.Message);
             }
         }
