@@ -78,6 +78,7 @@ namespace Tests
             locator.RegisterService(needsEngine);
             engine.Process(new ResolveServicesDependenciesRequest());
             Assert.AreSame(engine, needsEngine.AddRequestHandlerService);
+            CollectionAssert.Contains(new ServiceStatistics(needsEngine, null).ReferencedServices, engine);
             engine.Process(new SetupServicesRequest());
 
             var other = new ServiceRegistrationLocatorService();

@@ -86,5 +86,17 @@ namespace Tests
             Assert.IsNull(s_context.GetData<Car>().FirstOrDefault(c => c.Name == "Beetle"));
             Assert.AreEqual("Anna", s_context.GetData<Car>().Single(c => c.Name == "Golf").OwnedByPerson);
         }
+
+        [TestMethod]
+        public void AQueryByADerivedTypeWaitsForAnAddInProgress()
+        {
+            var source = new ObjectBasedDataSource(new Dictionary<Type, IList> { { typeof(object), new List<object> { "a" } } });
+            source.Lock.AcquireWriterLock(-1);
+            var query = System.Threading.Tasks.Task.Run(() => source.GetObjects<string>().Count());
+            Assert.IsFalse(query.Wait(300));
+            source.AddObject<object>("b");
+            source.Lock.ReleaseWriterLock();
+            Assert.AreEqual(2, query.Result);
+        }
     }
 }

@@ -40,6 +40,16 @@ namespace Solbeno.Test
         }
     }
 
+    /// <summary>A plain object with an identity, whose changes are found by its original field values.</summary>
+    [Serializable]
+    public class Note : Utils.IIdentifiable
+    {
+        public string Id { get; set; }
+        public string Title;
+        public string Text;
+        public List<string> Tags;
+    }
+
     /// <summary>
     /// Two clients against one server over two orders ("First" with positions 1 and 2, "Second"),
     /// kept under the interface and queried by their class; every test gets a fresh server.
@@ -59,7 +69,8 @@ namespace Solbeno.Test
             m_first = new TrackedOrder { Name = "First", Positions = new List<TrackedPosition> { new TrackedPosition { Count = 1 }, new TrackedPosition { Count = 2 } } };
             var data = new Dictionary<Type, IList>
                 {
-                    { typeof(ISolbenoApplicationObject), new List<ISolbenoApplicationObject> { m_first, new TrackedOrder { Name = "Second", Positions = new List<TrackedPosition>() } } }
+                    { typeof(ISolbenoApplicationObject), new List<ISolbenoApplicationObject> { m_first, new TrackedOrder { Name = "Second", Positions = new List<TrackedPosition>() } } },
+                    { typeof(Note), new List<Note> { new Note { Id = "Note", Title = "Title", Text = "Text" } } }
                 };
             var queryHandler = new ObjectQueryHandler(new ObjectBasedDataSource(data));
             m_server = InterLinqServer.GetVelratoServerForInterLinq(queryHandler, queryHandler,
@@ -134,13 +145,42 @@ namespace Solbeno.Test
             order.Positions.RemoveAt(0);
             order.Positions.Insert(0, new TrackedPosition { Count = 4 });
             order.Positions[1] = new TrackedPosition { Count = 5 };
+            // A new element is pending once, also when it holds no values.
+            var empty = new TrackedPosition();
+            order.Positions.Add(empty);
+            CollectionAssert.Contains(((IChangeTrackingStorageService)changes1).CurrentDepositedObjectsHaveChanges.ToArray(), empty);
             changes1.SubmitChanges();
 
-            CollectionAssert.AreEqual(new[] { 4, 5, 3 }, Connect(out changes2).GetData<TrackedOrder>().First().Positions.Select(p => p.Count).ToArray());
+            CollectionAssert.AreEqual(new[] { 4, 5, 3, 0 }, Connect(out changes2).GetData<TrackedOrder>().First().Positions.Select(p => p.Count).ToArray());
 
             order.Positions.Clear();
             changes1.SubmitChanges();
             Assert.AreEqual(0, Connect(out changes2).GetData<TrackedOrder>().First().Positions.Count);
+        }
+
+        [TestMethod]
+        public void APlainObjectSendsOnlyTheFieldsChangedOnItAndIsDeletedByItsMappedId()
+        {
+            IChangeHandlerService changes1, changes2, changes3;
+            Note note1 = Connect(out changes1).GetData<Note>().ToArray().Single();
+            Note note2 = Connect(out changes2).GetData<Note>().ToArray().Single();
+
+            note1.Title = "By client 1";
+            changes1.SubmitChanges();
+            // The unchanged Title does not overwrite client 1's, and the new list, which has no
+            // identity, travels as the value of its field.
+            note2.Text = "By client 2";
+            note2.Tags = new List<string> { "Tag" };
+            changes2.SubmitChanges();
+
+            Note stored = Connect(out changes3).GetData<Note>().ToArray().Single();
+            Assert.AreEqual("By client 1", stored.Title);
+            Assert.AreEqual("By client 2", stored.Text);
+            CollectionAssert.AreEqual(new[] { "Tag" }, stored.Tags);
+
+            changes3.DeleteOnSubmit(stored);
+            changes3.SubmitChanges();
+            Assert.AreEqual(0, Connect(out changes3).GetData<Note>().Count());
         }
 
         [TestMethod]

@@ -34,28 +34,37 @@ namespace Shared
         /// </summary>
         public IEnumerable<T> GetObjects<T>()
         {
-            if (m_data.ContainsKey(typeof(T)))
-                return (IEnumerable<T>)m_data[typeof(T)];
-
-            if (m_data.Count > 0)
+            try
             {
-                foreach (KeyValuePair<Type, IList> pair in m_data)
+                // Read under the lock that adds and deletes take.
+                Lock.AcquireReaderLock(-1);
+                if (m_data.ContainsKey(typeof(T)))
+                    return (IEnumerable<T>)m_data[typeof(T)];
+
+                if (m_data.Count > 0)
                 {
-                    if (pair.Key.IsAssignableFrom(typeof(T)))
+                    foreach (KeyValuePair<Type, IList> pair in m_data)
                     {
-                        List<T> l = new List<T>();
-                        foreach (var o in m_data[pair.Key])
+                        if (pair.Key.IsAssignableFrom(typeof(T)))
                         {
-                            l.Add((T)o);
+                            List<T> l = new List<T>();
+                            foreach (var o in m_data[pair.Key])
+                            {
+                                l.Add((T)o);
+                            }
+                            return l;
                         }
-                        return l;
                     }
                 }
+                // Reached when nothing is registered for T or any type it is assignable to, including
+                // an empty dictionary.
+                Velrato.Diagnostics.Interfaces.Check.AssertException(false, "could not found data for type: " + typeof(T));
+                return null;
             }
-            // Reached when nothing is registered for T or any type it is assignable to, including
-            // an empty dictionary.
-            Velrato.Diagnostics.Interfaces.Check.AssertException(false, "could not found data for type: " + typeof(T));
-            return null;
+            finally
+            {
+                Lock.ReleaseReaderLock();
+            }
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace InterLinq.Test
             binFormatter.Serialize(mem, tns);
             Assert.Fail("should need Serializable attribute");
           }
-          catch
+          catch (SerializationException)
           {
             Assert.IsTrue(true);
           }

@@ -273,6 +273,9 @@ namespace InterLinq.Test
             w1.Start();
             w2.Start();
             w3.Start();
+            r1.Start();
+            r2.Start();
+            r3.Start();
 
             foreach (Thread t in ws)
             {
@@ -286,9 +289,13 @@ namespace InterLinq.Test
             // test.
             Thread.Sleep(200000);
 
-            // The threads only check this flag at the top of their loop, and nothing here waits
-            // for them to finish.
+            // The threads only check this flag at the top of their loop, so each is waited for
+            // before the server stops.
             stop = true;
+            foreach (Thread t in ws.Concat(new[] { w1, w2, w3, r1, r2, r3 }))
+            {
+              t.Join();
+            }
           }
           finally
           {

@@ -40,7 +40,7 @@ namespace InterLinq.Test
                 for (int j = 0; j < countOfOrderPositions; j++)
                 {
                     o.OrderPositions.Add(
-                        new OrderPosition(rand.Next(0, 100), products[rand.Next(0, products.Count - 1)]));
+                        new OrderPosition(rand.Next(0, 100), products[rand.Next(0, products.Count)]));
                 }
 
                 ordersList.Add(o);
@@ -89,7 +89,7 @@ namespace InterLinq.Test
                 for (int j = 0; j < countOfOrderPositions; j++)
                 {
                     o.OrderPositions.Add(
-                        new WPFOrderPosition(rand.Next(0, 100), products[rand.Next(0, products.Count - 1)]));
+                        new WPFOrderPosition(rand.Next(0, 100), products[rand.Next(0, products.Count)]));
                 }
 
                 ordersList.Add(o);
@@ -181,7 +181,7 @@ namespace InterLinq.Test
                 {
                     // A product can appear in many positions. Positions share product instances
                     // and do not copy them.
-                    InterLinqOrderPosition pos = new InterLinqOrderPosition(rand.Next(0, 100), products[rand.Next(0, products.Count - 1)]);
+                    InterLinqOrderPosition pos = new InterLinqOrderPosition(rand.Next(0, 100), products[rand.Next(0, products.Count)]);
                     o.OrderPositions.Add(pos);
                     orderpositions.Add(pos);
                 }
@@ -245,7 +245,7 @@ namespace InterLinq.Test
                         {
                             Id = Guid.NewGuid(),
                             Count = rand.Next(0, 100),
-                            Product = products[rand.Next(0, products.Count - 1)] as DH.SQL.Product
+                            Product = products[rand.Next(0, products.Count)] as DH.SQL.Product
 
                         });
                 }

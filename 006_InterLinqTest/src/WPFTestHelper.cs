@@ -33,7 +33,14 @@ namespace InterLinq.Test
             AppDomain newAppDomain = AppDomain.CreateDomain("UI", new Evidence(AppDomain.CurrentDomain.Evidence), ads);
             // The delegate is marshaled to the other domain, so its target must be static or
             // serializable.
-            newAppDomain.DoCallBack(toRun);
+            try
+            {
+                newAppDomain.DoCallBack(toRun);
+            }
+            finally
+            {
+                AppDomain.Unload(newAppDomain);
+            }
         }
     }
 }

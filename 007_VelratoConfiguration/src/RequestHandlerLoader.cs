@@ -11,7 +11,11 @@ namespace Velrato.Configuration
         public static IRequestHandler[] Load(string xamlFile)
         {
             // A root that is not a ResourceDictionary gives null here, so the loop below throws.
-            ResourceDictionary xaml = XamlReader.Load(XmlReader.Create(xamlFile)) as ResourceDictionary;
+            ResourceDictionary xaml;
+            using (XmlReader reader = XmlReader.Create(xamlFile))
+            {
+                xaml = XamlReader.Load(reader) as ResourceDictionary;
+            }
 
             // Dictionary order decides which collection counts as first; any later collections are
             // ignored.

@@ -337,9 +337,8 @@ namespace Solbeno.Client.Services.Impl
                     }
                     else
                     {
-                        // The identifiability test is made on the root o, not on the part, so
-                        // either all or none of the parts pass.
-                        if (!(o is IIdentifiable))
+                        // Parts without an identity have no id to send their changes under.
+                        if (!(obj is IIdentifiable))
                         {
                             continue;
                         }
@@ -360,8 +359,6 @@ namespace Solbeno.Client.Services.Impl
                             object objectValue = field.GetValue(obj);
 
                             // Types without original data report every field as changed.
-                            // m_OriginalData is created empty before the scan, so this branch is
-                            // what runs after a reset.
                             if (m_OriginalData.ContainsKey(t))
                             {
                                 // Once a type has original data, every object and field must be
@@ -456,15 +453,17 @@ namespace Solbeno.Client.Services.Impl
         {
             List<DeleteObjectSet> result = new List<DeleteObjectSet>();
 
-            // The foreach cast throws InvalidCastException if any deposited object is not a
-            // SolbenoApplicationObject, which DeleteOnSubmit(object) allows.
-            foreach (SolbenoApplicationObject obj in CurrentDepositedObjectsShouldDeleted)
+            // Application objects carry their own Id; other objects are known by the id the
+            // mapping service holds for them, and one it never saw is on no server to delete.
+            foreach (object obj in CurrentDepositedObjectsShouldDeleted)
             {
+                string oid;
+                ObjectMappingLocatorService.GetObjectToIdMappingTable().TryGetValue(obj, out oid);
                 result.Add(
                     new DeleteObjectSet
                     {
                         type = obj.GetType(),
-                        oid = obj.Id
+                        oid = obj is ISolbenoApplicationObject ? (obj as ISolbenoApplicationObject).Id : oid
                     }
                 );
             }
@@ -481,7 +480,7 @@ namespace Solbeno.Client.Services.Impl
             // Init tables to store objects which have changed or are marked as deleted.
             m_ProcessedObjects = new List<object>();
             m_ChangeTable = new Dictionary<Type, List<KeyValuePair<object, List<KeyValuePair<string, object>>>>>();
-            m_OriginalData = new Dictionary<Type, Dictionary<object, Dictionary<string, object>>>();
+            m_OriginalData = ChangeTrackingCacheService.GetStoreOfNonSolbenoObjectsOriginalData();
 
             List<ChangeSet> result = new List<ChangeSet>();
 

@@ -131,9 +131,10 @@ namespace Solbeno.Client.Services.Impl
                 sw.field = item.Key;
                 sw.newvalue = item.Value;
                 ObjectTrackerMetadataService.AddChangeSet(castednewobject, sw);
-
-                // Unlike DepositeValueChangedEntry, this adds without a Contains check, so the new
-                // object is added once per value it holds, and not at all when it has no values.
+            }
+            if (!castedobject.AttachedServiceLocatorService.GetRegisteredService<IChangeTrackingStorageService>().
+                     CurrentDepositedObjectsHaveChanges.Contains(castednewobject))
+            {
                 castedobject.AttachedServiceLocatorService.GetRegisteredService<IChangeTrackingStorageService>().
                     CurrentDepositedObjectsHaveChanges.Add(castednewobject);
             }

@@ -65,9 +65,11 @@ namespace Solbeno.Client.Services.Impl
 
         public Boolean Remove(T item)
         {
-            // The removal is reported even when the item is absent and base.Remove then returns
-            // false.
-            m_observer.DepositeObjectRemovedEntry(item, m_parent, m_keyOnParent);
+            // Only a removal that takes place is reported.
+            if (base.Contains(item))
+            {
+                m_observer.DepositeObjectRemovedEntry(item, m_parent, m_keyOnParent);
+            }
             return base.Remove(item);
         }
 

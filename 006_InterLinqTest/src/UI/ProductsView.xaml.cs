@@ -122,7 +122,7 @@ namespace InterLinq.Test.UI
         private void Button_Delete(object sender, RoutedEventArgs e)
         {
             // Only InterLinqProduct instances are queued for deletion.
-            if((m_selectedProduct as InterLinqProduct) != null)
+            if((m_selectedProduct as InterLinqProduct) != null && m_ctx != null)
             {
                 m_ctx.GetRegisteredService<IChangeTrackingStorageService>().CurrentDepositedObjectsShouldDeleted.Add(m_selectedProduct);
             }

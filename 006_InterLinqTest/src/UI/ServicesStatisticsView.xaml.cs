@@ -55,6 +55,9 @@ namespace InterLinq.Test.UI
             m_worker.Tick += OnTimerTick;
             m_worker.Interval = new TimeSpan(0, 0, 2);
             m_worker.Start();
+            // It ticks only while the view is shown.
+            Unloaded += delegate { m_worker.Stop(); };
+            Loaded += delegate { m_worker.Start(); };
         }
 
         private void OnTimerTick(object sender, EventArgs e)

@@ -66,10 +66,10 @@ namespace InterLinq.Test.UI
             }
             else
             {
-                // The row is the number of products whose name sorts at or before the match, minus
-                // one. With names A, B, C and match B, the count is 2 and the row is 1; with two
-                // products named B, the count is 3 and the row is 2.
-                int firstMatchRow = m_data.Products.Where(p => p.Name.CompareTo(firstMatch.Name) <= 0).Select(p => new { p, One = 1 }).Count() - 1;
+                // The row is the number of products whose name sorts before the match. With names
+                // A, B, C and match B the row is 1; with two products named B it is still 1, the
+                // first of them.
+                int firstMatchRow = m_data.Products.Where(p => p.Name.CompareTo(firstMatch.Name) < 0).Select(p => new { p, One = 1 }).Count();
                 // ValueChanged, and so a new View call, fires only when this differs from the
                 // current value.
                 m_scrollBar.Value = firstMatchRow;

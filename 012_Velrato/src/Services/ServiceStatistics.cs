@@ -90,9 +90,10 @@ namespace Velrato.Services
             get
             {
                 List<ServiceImplIfc> requestedServices = new List<ServiceImplIfc>();
-                // Throws when no flattener was supplied, since the property is read without a null
-                // check. The three-argument constructor allows null for it.
-                foreach (PropertyInfo publicProperty in ObjectHierarchyFlattenerService.GetAllProperties(UnderlyingService.GetType()))
+                // Without a flattener the type's own reflection lists the properties.
+                Type serviceType = UnderlyingService.GetType();
+                foreach (PropertyInfo publicProperty in ObjectHierarchyFlattenerService != null ? ObjectHierarchyFlattenerService.GetAllProperties(serviceType)
+                    : serviceType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
                     // Inherited attributes are included, so a ServiceRequest declared on an
                     // overridden base property still counts.
