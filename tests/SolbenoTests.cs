@@ -205,5 +205,22 @@ namespace Solbeno.Test
 
             Assert.AreEqual("Deposited", context.GetData<TrackedOrder>().First().Name);
         }
+
+        [TestMethod]
+        public void MetadataStoresMapReadObjectsBackAndStayWritableAfterAWrongTypeRead()
+        {
+            foreach (var store in new[] { new Serialisation.ObjectTransportContainer(null, 0, null).TransferedMetadata, new Services.Impl.MetadataLocatorRegisterService("Test") })
+            {
+                // A read creates the object's entry; the context still maps it back to the object.
+                Assert.AreEqual(0, store.GetMetadata<int>(m_first, "Count"));
+                Assert.AreEqual(0, store.GetMetadataContext()[m_first].Count);
+
+                store.SetMetadata(m_first, "Count", 1);
+                Assert.ThrowsExactly<InvalidCastException>(() => store.GetMetadata<long>(m_first, "Count"));
+                Assert.ThrowsExactly<InvalidCastException>(() => store.GetMetadata<long>(m_first, "Count", 0L));
+                store.SetMetadata(m_first, "Count", 2);
+                Assert.AreEqual(2, store.GetMetadata(m_first, "Count", 0));
+            }
+        }
     }
 }

@@ -80,11 +80,13 @@ namespace Solbeno.Services.Impl {
             // reader lock cannot acquire the writer lock.
             var dic = GetMetaDataDictionary(key);
             GetLock().AcquireReaderLock(100);
-            // The cast unboxes the stored object, so the requested type must match exactly; a
-            // stored int read as long throws InvalidCastException.
-            var result = dic.ContainsKey(metaDataKey) ? (T)dic[metaDataKey] : default(T);
-            GetLock().ReleaseReaderLock();
-            return result;
+            try {
+                // The cast unboxes the stored object, so the requested type must match exactly; a
+                // stored int read as long throws InvalidCastException.
+                return dic.ContainsKey(metaDataKey) ? (T)dic[metaDataKey] : default(T);
+            } finally {
+                GetLock().ReleaseReaderLock();
+            }
         }
 
         /// <summary>
@@ -118,11 +120,19 @@ namespace Solbeno.Services.Impl {
         /// </summary>
         /// <returns>All metaData which could be retrieved</returns>
         public Dictionary<object, Dictionary<string, object>> GetMetadataContext() {
-            // Maps Ids back to the weakly held instances; the inner dictionaries are the stored
-            // ones, not copies.
+            // Maps Ids back to the weakly held instances, leaving out collected ones; the inner
+            // dictionaries are the stored ones, not copies.
             Dictionary<object, Dictionary<string, object>> result = new Dictionary<object, Dictionary<string, object>>();
-            foreach (KeyValuePair<string, Dictionary<string, object>> kvp in m_metaDataByObject) {
-                result.Add(m_usedObjects[kvp.Key].Target, kvp.Value);
+            GetLock().AcquireReaderLock(100);
+            try {
+                foreach (KeyValuePair<string, Dictionary<string, object>> kvp in m_metaDataByObject) {
+                    object target = m_usedObjects[kvp.Key].Target;
+                    if (target != null) {
+                        result.Add(target, kvp.Value);
+                    }
+                }
+            } finally {
+                GetLock().ReleaseReaderLock();
             }
             return result;
         }
@@ -148,8 +158,6 @@ namespace Solbeno.Services.Impl {
             GetLock().AcquireWriterLock(100);
             if (!dic.ContainsKey(metaDataKey)) {
                 dic.Add(metaDataKey, value);
-                // The object is remembered only when a new metadata key is inserted; overwriting
-                // an existing key does not re-register it.
                 RememberObject(key);
             } else {
                 dic[metaDataKey] = value;
@@ -160,7 +168,7 @@ namespace Solbeno.Services.Impl {
         /// <summary>
         /// Gets all objects stored in the MetadataLocatorService
         /// </summary>
-        /// <returns>All object which have at least 1 metadata value stored.</returns>
+        /// <returns>All objects whose metadata has been stored or asked for.</returns>
         public IList<object> GetAllObjects() {
             List<object> result = new List<object>();
             GetLock().AcquireReaderLock(100);
@@ -257,6 +265,7 @@ namespace Solbeno.Services.Impl {
             if (!m_metaDataByObject.ContainsKey(id)) {
                 m_metaDataByObject.Add(id, new Dictionary<string, object>());
             }
+            RememberObject(obj);
             Dictionary<string, object> result = m_metaDataByObject[id];
             GetLock().ReleaseWriterLock();
             return result;
@@ -274,8 +283,7 @@ namespace Solbeno.Services.Impl {
         /// </returns>
         public T GetMetadata<T>(object key, string metaDataKey, T defaultValue) {
             // A missing value is stored as defaultValue, so later calls return it and HasMetadata
-            // becomes true; RememberObject is not called, so GetAllObjects does not list the
-            // object for this alone.
+            // becomes true.
             Dictionary<string, object> dic = GetMetaDataDictionary(key);
             GetLock().AcquireReaderLock(100);
             if (!dic.ContainsKey(metaDataKey)) {
@@ -283,7 +291,9 @@ namespace Solbeno.Services.Impl {
                 // thread cannot take the writer lock while holding a reader lock.
                 GetLock().ReleaseReaderLock();
                 GetLock().AcquireWriterLock(100);
-                dic.Add(metaDataKey, defaultValue);
+                if (!dic.ContainsKey(metaDataKey)) {
+                    dic.Add(metaDataKey, defaultValue);
+                }
                 GetLock().ReleaseWriterLock();
             } else {
                 GetLock().ReleaseReaderLock();
@@ -302,7 +312,12 @@ namespace Solbeno.Services.Impl {
         public KeyValuePair<string, object>[] GetMetadata(object key) {
             Dictionary<string, object> dic = GetMetaDataDictionary(key);
             // Returns a copy, so callers can iterate while other threads change the dictionary.
-            return new List<KeyValuePair<string, object>>(dic).ToArray();
+            GetLock().AcquireReaderLock(100);
+            try {
+                return new List<KeyValuePair<string, object>>(dic).ToArray();
+            } finally {
+                GetLock().ReleaseReaderLock();
+            }
         }
 
         /// <summary>

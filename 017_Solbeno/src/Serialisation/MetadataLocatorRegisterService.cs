@@ -33,12 +33,16 @@ namespace Solbeno.Serialisation
 			// ReaderWriterLock waits at most 100 ms and throws ApplicationException if the lock is
 			// not granted in that time.
 			GetLock().AcquireReaderLock(100);
-			// A missing key yields default(T); a stored value of another type makes the cast
-			// throw.
-			var result = dictionary.ContainsKey(metaDataKey) ? (T) dictionary[metaDataKey] : default(T);
-			GetLock().ReleaseReaderLock();
-
-			return result;
+			try
+			{
+				// A missing key yields default(T); a stored value of another type makes the cast
+				// throw.
+				return dictionary.ContainsKey(metaDataKey) ? (T) dictionary[metaDataKey] : default(T);
+			}
+			finally
+			{
+				GetLock().ReleaseReaderLock();
+			}
 		}
 
 		public void OverwriteMetadataWith(IMetadataLocatorService context)
@@ -111,16 +115,17 @@ namespace Solbeno.Serialisation
 		void RememberObject(object key)
 		{
 			var id = GetId(key);
-			// Only the first object seen for an id is kept, held weakly so this store does not
-			// keep it alive.
-			if (id != string.Empty && !m_usedObjects.ContainsKey(id))
+			// One object per id is kept, replaced only once collected, held weakly so this store
+			// does not keep it alive.
+			if (id != string.Empty && (!m_usedObjects.ContainsKey(id) || !m_usedObjects[id].IsAlive))
 			{
-				m_usedObjects.Add(id, new WeakReference(key));
+				m_usedObjects[id] = new WeakReference(key);
 			}
 		}
 
 		public Dictionary<object, Dictionary<string, object>> GetMetadataContext()
 		{
+			GetLock().AcquireReaderLock(100);
 			try
 			{
 				var result = new Dictionary<object, Dictionary<string, object>>();
@@ -144,6 +149,10 @@ namespace Solbeno.Serialisation
 			catch
 			{
 				throw;
+			}
+			finally
+			{
+				GetLock().ReleaseReaderLock();
 			}
 		}
 
@@ -169,6 +178,7 @@ namespace Solbeno.Serialisation
 			{
 				m_metaDataByObject.Add(id, new Dictionary<string, object>());
 			}
+			RememberObject(obj);
 			Dictionary<string, object> result = m_metaDataByObject[id];
 			GetLock().ReleaseWriterLock();
 			return result;
@@ -183,24 +193,37 @@ namespace Solbeno.Serialisation
 			{
 				GetLock().ReleaseReaderLock();
 				GetLock().AcquireWriterLock(100);
-				dictionary.Add(metaDataKey, defaultValue);
+				if (!dictionary.ContainsKey(metaDataKey))
+					dictionary.Add(metaDataKey, defaultValue);
 				GetLock().ReleaseWriterLock();
 			}
 			else
 				GetLock().ReleaseReaderLock();
 
 			GetLock().AcquireReaderLock(100);
-			var result = (T)dictionary[metaDataKey];
-			GetLock().ReleaseReaderLock();
-
-			return result;
+			try
+			{
+				return (T)dictionary[metaDataKey];
+			}
+			finally
+			{
+				GetLock().ReleaseReaderLock();
+			}
 		}
 
 		public KeyValuePair<string, object>[] GetMetadata(object key)
 		{
 			var dictionary = GetMetaDataDictionary(key);
 			// Copied so callers can iterate while the store changes.
-			return new List<KeyValuePair<string, object>>(dictionary).ToArray();
+			GetLock().AcquireReaderLock(100);
+			try
+			{
+				return new List<KeyValuePair<string, object>>(dictionary).ToArray();
+			}
+			finally
+			{
+				GetLock().ReleaseReaderLock();
+			}
 		}
 
 

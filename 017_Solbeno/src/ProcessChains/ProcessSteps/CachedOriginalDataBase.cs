@@ -81,9 +81,12 @@ namespace Solbeno.ProcessChains.ProcessSteps
             //creates containers for objects based on their type info
             var storeNSO = ChangeTrackingCacheService.GetStoreOfNonSolbenoObjectsOriginalData();
 
-            if (typeof(IIdentifiable).IsAssignableFrom(objecttype) && !storeNSO.ContainsKey(objecttype))
+            lock (storeNSO)
             {
-                storeNSO[objecttype] = new Dictionary<object, Dictionary<string, object>>();
+                if (typeof(IIdentifiable).IsAssignableFrom(objecttype) && !storeNSO.ContainsKey(objecttype))
+                {
+                    storeNSO[objecttype] = new Dictionary<object, Dictionary<string, object>>();
+                }
             }
         }
 

@@ -81,20 +81,25 @@ namespace Solbeno.ProcessChains.ProcessSteps
             //registry is a critical section, as we may have many requests from multiple clients to process
             Monitor.Enter(ObjectMappingRegisterService);
 
-            //add flat objects to the registry; reference them by ID
-            foreach (var entity in toProcess.Values)
+            try
             {
-                foreach (var obj in (List<object>)ObjectHierarchyFlattenerService.Flatten(entity))
+                //add flat objects to the registry; reference them by ID
+                foreach (var entity in toProcess.Values)
                 {
-                    // An object without a transferred identifier gets a fresh GUID, so it is still
-                    // registered, but under a key no other side knows.
-                    var identifier = toProcess.TransferedMetadata.GetMetadata<string>(obj, "UniqueIdentifier", Guid.NewGuid().ToString());
-                    ObjectMappingRegisterService.AddMapping(identifier, obj);
-                    RestoreTransferedData(obj, toProcess.TransferedData, SerializationDataHandlingStrategyService, ServiceLocatorService);
+                    foreach (var obj in (List<object>)ObjectHierarchyFlattenerService.Flatten(entity))
+                    {
+                        // An object without a transferred identifier gets a fresh GUID, so it is still
+                        // registered, but under a key no other side knows.
+                        var identifier = toProcess.TransferedMetadata.GetMetadata<string>(obj, "UniqueIdentifier", Guid.NewGuid().ToString());
+                        ObjectMappingRegisterService.AddMapping(identifier, obj);
+                        RestoreTransferedData(obj, toProcess.TransferedData, SerializationDataHandlingStrategyService, ServiceLocatorService);
+                    }
                 }
             }
-
-            Monitor.Exit(ObjectMappingRegisterService);
+            finally
+            {
+                Monitor.Exit(ObjectMappingRegisterService);
+            }
 
             return base.OnProcess(toProcess);
         }
