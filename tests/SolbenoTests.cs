@@ -167,15 +167,19 @@ namespace Solbeno.Test
 
             note1.Title = "By client 1";
             changes1.SubmitChanges();
-            // The unchanged Title does not overwrite client 1's, and the new list, which has no
-            // identity, travels as the value of its field.
+            // Client 2's unchanged Title does not overwrite client 1's, and the new list, which has
+            // no identity, travels as the value of its field.
             note2.Text = "By client 2";
             note2.Tags = new List<string> { "Tag" };
+            changes2.SubmitChanges();
+            // Client 2's Text, once sent, is not sent again over client 1's later one.
+            note1.Text = "By client 1";
+            changes1.SubmitChanges();
             changes2.SubmitChanges();
 
             Note stored = Connect(out changes3).GetData<Note>().ToArray().Single();
             Assert.AreEqual("By client 1", stored.Title);
-            Assert.AreEqual("By client 2", stored.Text);
+            Assert.AreEqual("By client 1", stored.Text);
             CollectionAssert.AreEqual(new[] { "Tag" }, stored.Tags);
 
             changes3.DeleteOnSubmit(stored);
