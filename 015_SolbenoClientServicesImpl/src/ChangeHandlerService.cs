@@ -231,16 +231,13 @@ namespace Solbeno.Client.Services.Impl
                 CurrentDepositedObjectsShouldDeleted.Clear();
                 // The field values sent are the original ones from now on, so they are not sent
                 // again over a later change of another client.
-                foreach (KeyValuePair<Type, List<KeyValuePair<object, List<KeyValuePair<string, object>>>>> entry in m_ChangeTable)
+                foreach (KeyValuePair<Type, List<KeyValuePair<object, List<KeyValuePair<string, object>>>>> entry in m_ChangeTable.Where(entry => m_OriginalData.ContainsKey(entry.Key)))
                 {
                     foreach (KeyValuePair<object, List<KeyValuePair<string, object>>> change in entry.Value)
                     {
                         foreach (KeyValuePair<string, object> item in change.Value)
                         {
-                            if (m_OriginalData.ContainsKey(entry.Key))
-                            {
-                                m_OriginalData[entry.Key][change.Key][item.Key] = item.Value;
-                            }
+                            m_OriginalData[entry.Key][change.Key][item.Key] = item.Value;
                         }
                     }
                 }

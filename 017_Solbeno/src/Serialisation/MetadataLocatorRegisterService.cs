@@ -177,8 +177,8 @@ namespace Solbeno.Serialisation
 			if (!m_metaDataByObject.ContainsKey(id))
 			{
 				m_metaDataByObject.Add(id, new Dictionary<string, object>());
+				RememberObject(obj);
 			}
-			RememberObject(obj);
 			Dictionary<string, object> result = m_metaDataByObject[id];
 			GetLock().ReleaseWriterLock();
 			return result;
