@@ -5,7 +5,7 @@ set -uo pipefail
 cd "$(dirname "$0")"
 status=0
 log=$(mktemp)
-for project in 006_InterLinqTest 004_InterLinqTest tests; do
+for project in InterLinqTestSampleApplication InterLinqTest tests; do
     dotnet test "$project" --filter "Name!=TestSampleApplicationUI" 2>&1 | tee -a "$log" || status=1
 done
 # One closing line over all projects: "N passed, N failed".
