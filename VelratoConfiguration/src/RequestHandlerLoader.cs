@@ -11,19 +11,19 @@ namespace Velrato.Configuration
         public static IRequestHandler[] Load(string xamlFile)
         {
             // A root that is not a ResourceDictionary gives null here, so the loop below throws.
-            ResourceDictionary xaml;
+            ResourceDictionary resources;
             using (XmlReader reader = XmlReader.Create(xamlFile))
             {
-                xaml = XamlReader.Load(reader) as ResourceDictionary;
+                resources = XamlReader.Load(reader) as ResourceDictionary;
             }
 
             // Dictionary order decides which collection counts as first; any later collections are
             // ignored.
-            foreach (var itm in xaml.Values)
+            foreach (var item in resources.Values)
             {
-                if (itm is RequestHandlerCollection)
+                if (item is RequestHandlerCollection)
                 {
-                    return (itm as RequestHandlerCollection).Handlers.ToArray();
+                    return (item as RequestHandlerCollection).Handlers.ToArray();
                 }
             }
             // An empty array, not null, when no RequestHandlerCollection is declared.

@@ -10,7 +10,7 @@ namespace Velrato.Security.Authentication
   {
     public ObservableCollection<IAuthenticator> Authenticators { get; set; }
 
-    #region Public?Interface
+    #region Public Interface
 
     public IIdentitity CurrentIdentity { get; private set; }
 

@@ -22,16 +22,15 @@ namespace Velrato.Security.Authentication
     {
       IDictionary<string, object> args = request.AuthenticationArguments;
 
-      if( !args.ContainsKey( "PasswordMD5Hash" ) || !args.ContainsKey( "Username" ) )
+      if( !args.ContainsKey( UsernamePasswordAuthenticationRequest.PASSWORD_MD5_HASH_FIELD ) || !args.ContainsKey( UsernamePasswordAuthenticationRequest.USERNAME_FIELD ) )
         return null;
 
-      string pawsswordHash = args[ "PasswordMD5Hash" ].ToString();
-      string id = args[ "Username" ].ToString();
+      string passwordHash = args[ UsernamePasswordAuthenticationRequest.PASSWORD_MD5_HASH_FIELD ].ToString();
+      string id = args[ UsernamePasswordAuthenticationRequest.USERNAME_FIELD ].ToString();
 
-      AuthenticatedUser user =
-        this.Users.Where( u => string.Equals( u.Id, id ) && u.PasswordMd5Hash == pawsswordHash )
+      return
+        this.Users.Where( u => string.Equals( u.Id, id ) && u.PasswordMd5Hash == passwordHash )
         .Select( u => new AuthenticatedUser() { Id = u.Id } ).SingleOrDefault();
-      return user;
     }
 
     #endregion

@@ -43,27 +43,27 @@ namespace Velrato.Services
             set;
         }
 
-        private DispatcherTimer m_worker = new DispatcherTimer();
+        private DispatcherTimer m_timer = new DispatcherTimer();
         public override void DoSetup() {
             base.DoSetup();
 
             // DispatcherTimer ticks on the creating thread's dispatcher, so DoSetup has to run on
             // a thread with a running dispatcher.
-            m_worker = new DispatcherTimer(DispatcherPriority.Background);
-            m_worker.Interval = new TimeSpan(0, 0, 0, 0, CollectionIntervalMilliseconds);
-            m_worker.Tick += OnWorkerTick;
-            m_worker.Start();
+            m_timer = new DispatcherTimer(DispatcherPriority.Background);
+            m_timer.Interval = new TimeSpan(0, 0, 0, 0, CollectionIntervalMilliseconds);
+            m_timer.Tick += OnTimerTick;
+            m_timer.Start();
         }
 
         public override void DoShutdown() {
             base.DoShutdown();
 
             // Unhooking as well as stopping keeps a later Start from firing this handler again.
-            m_worker.Tick -= OnWorkerTick;
-            m_worker.Stop();
+            m_timer.Tick -= OnTimerTick;
+            m_timer.Stop();
         }
 
-        private void OnWorkerTick(object sender, EventArgs e) {
+        private void OnTimerTick(object sender, EventArgs e) {
             var availableServices = DiagnosticsServiceLocatorService.GetAllRegisteredServices<MonitorableServiceIfc>();
 
             foreach (var service in availableServices) {

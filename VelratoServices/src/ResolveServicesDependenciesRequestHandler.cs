@@ -18,12 +18,12 @@ namespace Velrato.Services
 			Check.AssertException(serviceLocator.IsServiceAvailable<DiagnosticsServiceLocatorServiceIfc>(), "DiagnosticsServiceLocatorServiceIfc has to be available");
 
 			var diagnosticsServiceLocatorService = serviceLocator.GetRegisteredService<DiagnosticsServiceLocatorServiceIfc>();
-			var localEngine = serviceLocator.GetRegisteredService<RequestHandlerEngineLocatorServiceIfc>();
+			var engineLocator = serviceLocator.GetRegisteredService<RequestHandlerEngineLocatorServiceIfc>();
 
 			var availableServices = diagnosticsServiceLocatorService.GetAllRegisteredServices<ServiceImplIfc>();
 			foreach (var service in availableServices)
 			{				
-				localEngine.GetLocalEngine().Process(new ResolveDependenciesRequest() { ResolveMyReferences = service });
+				engineLocator.GetLocalEngine().Process(new ResolveDependenciesRequest() { ResolveMyReferences = service });
 			}
 
 			return true;

@@ -20,8 +20,7 @@ namespace Velrato.Services {
         }
 
         public TServiceType GetRegisteredService<TServiceType>() where TServiceType : class {
-            var result = m_availableServices.Where(service => service is TServiceType);
-            var serviceArray = result.ToArray();
+            var serviceArray = m_availableServices.Where(service => service is TServiceType).ToArray();
             // Asserts when two registered services both match the type, so a type that several
             // services implement can't be fetched this way.
             Check.AssertException(serviceArray.Length <= 1, "no more than one service should be available of type : " + typeof(TServiceType).ToString());
@@ -33,8 +32,7 @@ namespace Velrato.Services {
 
         public TServiceType[] GetRegisteredServices<TServiceType>() where TServiceType : class {
             var services = new List<TServiceType>();
-            var result = m_availableServices.Where(service => service is TServiceType);
-            foreach (var service in result.ToArray()) {
+            foreach (var service in m_availableServices.Where(service => service is TServiceType).ToArray()) {
                 services.Add(service as TServiceType);
             }
 

@@ -17,11 +17,8 @@ namespace Velrato.Services {
             var diagnosticsServiceLocatorService = serviceLocator.GetRegisteredService<DiagnosticsServiceLocatorServiceIfc>();
             var availableServices = diagnosticsServiceLocatorService.GetAllRegisteredServices<ServiceImplIfc>();
 
-            foreach (ServiceIfc service in availableServices) {
-                ServiceImplIfc serviceImpl = service as ServiceImplIfc;
-                if (serviceImpl != null) {
-                    serviceImpl.DoSetup();
-                }
+            foreach (var service in availableServices) {
+                service.DoSetup();
             }
 
             return true;

@@ -43,7 +43,7 @@ namespace Velrato.Services
 
         public ServiceStatistics CollectAndGetServiceStatistics()
         {
-            ServiceStatistics serviceStatistics = new ServiceStatistics((MonitorableServiceIfc)this, this.ObjectHierarchyFlattenerService);
+            ServiceStatistics serviceStatistics = new ServiceStatistics(this, this.ObjectHierarchyFlattenerService);
             // Set before the hook runs so overrides see the readable name; it stays null if
             // FriendlyName was never assigned.
             serviceStatistics.FriendlyServiceName = this.FriendlyName;

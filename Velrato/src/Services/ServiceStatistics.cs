@@ -92,18 +92,18 @@ namespace Velrato.Services
                 List<ServiceImplIfc> requestedServices = new List<ServiceImplIfc>();
                 // Without a flattener the type's own reflection lists the properties.
                 Type serviceType = UnderlyingService.GetType();
-                foreach (PropertyInfo publicProperty in ObjectHierarchyFlattenerService != null ? ObjectHierarchyFlattenerService.GetAllProperties(serviceType)
+                foreach (PropertyInfo property in ObjectHierarchyFlattenerService != null ? ObjectHierarchyFlattenerService.GetAllProperties(serviceType)
                     : serviceType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
                     // Inherited attributes are included, so a ServiceRequest declared on an
                     // overridden base property still counts.
-                    foreach (Attribute propertyAttributes in publicProperty.GetCustomAttributes(true))
+                    foreach (Attribute propertyAttribute in property.GetCustomAttributes(true))
                     {
-                        if (propertyAttributes is ServiceRequest)
+                        if (propertyAttribute is ServiceRequest)
                         {
                             // Properties whose value is null or does not implement ServiceImplIfc
                             // are skipped, so an unset optional request contributes nothing.
-                            ServiceImplIfc requestedService = publicProperty.GetValue(UnderlyingService, null) as ServiceImplIfc;
+                            ServiceImplIfc requestedService = property.GetValue(UnderlyingService, null) as ServiceImplIfc;
                             // The same instance injected into two properties is listed once.
                             // Contains uses the service's Equals, so equal-but-distinct instances
                             // also collapse.
