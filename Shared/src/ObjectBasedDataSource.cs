@@ -37,7 +37,7 @@ namespace Shared
             try
             {
                 // Read under the lock that adds and deletes take.
-                Lock.AcquireReaderLock(-1);
+                Lock.AcquireReaderLock(Timeout.Infinite);
                 if (m_data.ContainsKey(typeof(T)))
                     return (IEnumerable<T>)m_data[typeof(T)];
 
@@ -47,12 +47,12 @@ namespace Shared
                     {
                         if (pair.Key.IsAssignableFrom(typeof(T)))
                         {
-                            List<T> l = new List<T>();
+                            List<T> objects = new List<T>();
                             foreach (var o in m_data[pair.Key])
                             {
-                                l.Add((T)o);
+                                objects.Add((T)o);
                             }
-                            return l;
+                            return objects;
                         }
                     }
                 }
@@ -74,8 +74,8 @@ namespace Shared
         {
             try
             {
-                // A timeout of -1 waits indefinitely for the writer lock.
-                Lock.AcquireWriterLock(-1);
+                // Timeout.Infinite waits as long as it takes for the writer lock.
+                Lock.AcquireWriterLock(Timeout.Infinite);
 
                 if (!AddObj(typeof(T), obj))
                 {
@@ -92,7 +92,7 @@ namespace Shared
         {
             try
             {
-                Lock.AcquireWriterLock(-1);
+                Lock.AcquireWriterLock(Timeout.Infinite);
 
                 if (!AddObj(t, obj))
                 {
@@ -112,7 +112,7 @@ namespace Shared
         {
             try
             {
-                Lock.AcquireWriterLock(-1);
+                Lock.AcquireWriterLock(Timeout.Infinite);
                 DeleteObj(t, obj);
             }
             finally
@@ -134,7 +134,7 @@ namespace Shared
                 // ReaderWriterLock is reentrant for the writer thread, so these nested
                 // acquisitions from AddObject and the recursion are each matched by the release in
                 // finally.
-                Lock.AcquireWriterLock(-1);
+                Lock.AcquireWriterLock(Timeout.Infinite);
                 if (t == null)
                 {
                     return false;
@@ -186,7 +186,7 @@ namespace Shared
         {
             try
             {
-                Lock.AcquireWriterLock(-1);
+                Lock.AcquireWriterLock(Timeout.Infinite);
                 if (t == null)
                 {
                     return false;

@@ -51,7 +51,7 @@ namespace Solbeno.Client.Services.Impl
         public IRequestRemoteHandlerEngineLocatorService RequestHandlerEngineLocatorService { get; set; }
 
         [ServiceRequest]
-        private IObjectSynchronisationService DatahandlerService { get; set; }
+        private IObjectSynchronisationService ObjectSynchronisationService { get; set; }
         #endregion
 
         #region Save/Submit Operations
@@ -152,9 +152,8 @@ namespace Solbeno.Client.Services.Impl
             {
                 // Order matters: the request must be complete before Process is called, and the
                 // lists are cleared only after versions and commit signals are applied.
-                SubmitChangesRequest changeRequest = null;
                 #region We have IL-Aware objects
-                changeRequest = new SubmitChangesRequest
+                SubmitChangesRequest changeRequest = new SubmitChangesRequest
                 {
                     ChangesByCreationOfObjects = GetNewObjects(),
                     ChangesOnCollection = GetChangeCollectionSetForILAwareObjects()
@@ -304,7 +303,7 @@ namespace Solbeno.Client.Services.Impl
 
         #region Private fields for internal data storage
         /// <summary>
-        /// Keyed by oid.ToString(); entries are created empty and never filled by the code shown.
+        /// Keyed by oid.ToString(); entries are created empty and never filled.
         /// </summary>
         private readonly Dictionary<string, List<ChangeSet>> _ChangeSetByObjectId = new Dictionary<string, List<ChangeSet>>();
 
@@ -420,7 +419,7 @@ namespace Solbeno.Client.Services.Impl
                 foreach (object savedObject in parts)
                     if (savedObject is ISolbenoApplicationObject)
                     {
-                        ISolbenoApplicationObject company = savedObject as ISolbenoApplicationObject;
+                        ISolbenoApplicationObject applicationObject = savedObject as ISolbenoApplicationObject;
 
                         // Only parts created on this side are new; loaded parts the new object
                         // refers to exist on the server already.
@@ -428,8 +427,8 @@ namespace Solbeno.Client.Services.Impl
                         {
                             NewObjectSet change = new NewObjectSet()
                             {
-                                oid = company.Id,
-                                type = company.GetType()
+                                oid = applicationObject.Id,
+                                type = applicationObject.GetType()
                             };
 
                             change.interlinqcontent = new List<KeyValuePair<string, object>>();
@@ -442,11 +441,11 @@ namespace Solbeno.Client.Services.Impl
                                 if (field.IsNotSerialized || field.FieldType == typeof(System.EventHandler) || typeof(Delegate).IsAssignableFrom(field.FieldType)) continue;
 
                                 object objectValue = field.GetValue(savedObject);
-                                ((List<KeyValuePair<string, object>>)change.normalcontent).Add(new KeyValuePair<string, object>(field.Name, objectValue));
+                                change.normalcontent.Add(new KeyValuePair<string, object>(field.Name, objectValue));
                             }
-                            foreach (KeyValuePair<string, object> pair in company.GetValues())
+                            foreach (KeyValuePair<string, object> pair in applicationObject.GetValues())
                             {
-                                ((List<KeyValuePair<string, object>>)change.interlinqcontent).Add(new KeyValuePair<string, object>(pair.Key, pair.Value));
+                                change.interlinqcontent.Add(new KeyValuePair<string, object>(pair.Key, pair.Value));
                             }
                             result.Add(change);
                         }
@@ -506,7 +505,7 @@ namespace Solbeno.Client.Services.Impl
                 }
             };
 
-            Dictionary<object, string> objIdToObjIdMapping = ObjectMappingLocatorService.GetObjectToIdMappingTable();
+            Dictionary<object, string> objectToId = ObjectMappingLocatorService.GetObjectToIdMappingTable();
             foreach (KeyValuePair<Type, List<KeyValuePair<object, List<KeyValuePair<string, object>>>>> entry in m_ChangeTable)
             {
                 foreach (KeyValuePair<object, List<KeyValuePair<string, object>>> change in entry.Value)
@@ -524,9 +523,9 @@ namespace Solbeno.Client.Services.Impl
                         else
                         {
                             // We should look up the id now in local id-intermediate table, maintained by the object mapping service.
-                            if (objIdToObjIdMapping.ContainsKey(change.Key))
+                            if (objectToId.ContainsKey(change.Key))
                             {
-                                oid = objIdToObjIdMapping[change.Key];
+                                oid = objectToId[change.Key];
                             }
                             else
                             {
@@ -609,9 +608,7 @@ namespace Solbeno.Client.Services.Impl
         /// </summary>
         public void RefreshInternal<T>(T obj) where T : SolbenoApplicationObject
         {
-            ISolbenoApplicationObject sobjObj = obj as ISolbenoApplicationObject;
-
-            DatahandlerService.MarkObjectAsInvalid(sobjObj.Id);
+            ObjectSynchronisationService.MarkObjectAsInvalid(obj.Id);
 
             // Lets simulate a refresh via re-query target object
             ISolbenoApplicationObject serverObject = ReloadInternal(obj);

@@ -33,14 +33,14 @@ namespace Solbeno.Client.Services.Impl
         {
             // Counts tracked objects across all types; for example two types holding 3 and 4
             // objects give 7.
-            int n_EntryCount = 0;
+            int entryCount = 0;
 
             foreach (Type type in EntityStore.Keys)
             {
-                n_EntryCount += EntityStore[type].Count;
+                entryCount += EntityStore[type].Count;
             }
 
-            statisticData.AddEntry("EntryCount", (double)n_EntryCount);
+            statisticData.AddEntry("EntryCount", (double)entryCount);
 
             return statisticData;
         }

@@ -114,23 +114,23 @@ namespace Solbeno.Client.Services.Impl
             Check.ArgumentNotNull(castednewobject, "castednewobject");
 
             // le record
-            var ccs = new ChangeCollectionSet();
-            ccs.oidOfCollectionObject = castedobject.Id;
-            ccs.fieldContainingCollection = valueKey;
-            ccs.operation = operation;
-            ccs.indexToOperateOn = index;
-            ccs.newvalue = castednewobject;
-            ObjectTrackerMetadataService.AddChangeSet(castedobject, ccs);
+            var collectionChange = new ChangeCollectionSet();
+            collectionChange.oidOfCollectionObject = castedobject.Id;
+            collectionChange.fieldContainingCollection = valueKey;
+            collectionChange.operation = operation;
+            collectionChange.indexToOperateOn = index;
+            collectionChange.newvalue = castednewobject;
+            ObjectTrackerMetadataService.AddChangeSet(castedobject, collectionChange);
 
             // record das Objekt selbst
             foreach (KeyValuePair<string, object> item in castednewobject.GetValues())
             {
-                var sw = new ChangeSet();
-                sw.oid = castednewobject.Id;
-                sw.version = castednewobject.GetVersion();
-                sw.field = item.Key;
-                sw.newvalue = item.Value;
-                ObjectTrackerMetadataService.AddChangeSet(castednewobject, sw);
+                var changeSet = new ChangeSet();
+                changeSet.oid = castednewobject.Id;
+                changeSet.version = castednewobject.GetVersion();
+                changeSet.field = item.Key;
+                changeSet.newvalue = item.Value;
+                ObjectTrackerMetadataService.AddChangeSet(castednewobject, changeSet);
             }
             if (!castedobject.AttachedServiceLocatorService.GetRegisteredService<IChangeTrackingStorageService>().
                      CurrentDepositedObjectsHaveChanges.Contains(castednewobject))
@@ -170,12 +170,12 @@ namespace Solbeno.Client.Services.Impl
             Check.ArgumentNotNull(castedobject, "castedobject");
 
 
-            var ccs = new ChangeCollectionSet();
-            ccs.oidOfCollectionObject = castedobject.Id;
-            ccs.fieldContainingCollection = valueKey;
-            ccs.operation = ECollectionChangeOperation.RemoveAt;
-            ccs.indexToOperateOn = index;
-            ObjectTrackerMetadataService.AddChangeSet(castedobject, ccs);
+            var collectionChange = new ChangeCollectionSet();
+            collectionChange.oidOfCollectionObject = castedobject.Id;
+            collectionChange.fieldContainingCollection = valueKey;
+            collectionChange.operation = ECollectionChangeOperation.RemoveAt;
+            collectionChange.indexToOperateOn = index;
+            ObjectTrackerMetadataService.AddChangeSet(castedobject, collectionChange);
             castedobject.AttachedServiceLocatorService.GetRegisteredService<IChangeTrackingStorageService>().
                 CurrentDepositedObjectsHaveCollectionChanges.Add(castedobject);
             if (RemoveAt != null) RemoveAt(this, new EventArgs());
@@ -188,12 +188,12 @@ namespace Solbeno.Client.Services.Impl
         public void DepositeValueChangedByObjectIdEntry(
             string valueKey, object value, string forObjectKey, Type objectType, object version)
         {
-            var sw = new ChangeSet();
-            sw.otype = objectType;
-            sw.oid = forObjectKey;
-            sw.version = version;
-            sw.field = valueKey;
-            sw.newvalue = value;
+            var changeSet = new ChangeSet();
+            changeSet.otype = objectType;
+            changeSet.oid = forObjectKey;
+            changeSet.version = version;
+            changeSet.field = valueKey;
+            changeSet.newvalue = value;
 
             // The cache service is optional; when it is missing, only the change set is recorded.
             if (CachedDataLocatorService != null)
@@ -210,7 +210,7 @@ namespace Solbeno.Client.Services.Impl
                 }
             }
 
-            ObjectTrackerMetadataService.AddChangeSet(sw);
+            ObjectTrackerMetadataService.AddChangeSet(changeSet);
         }
 
         #endregion

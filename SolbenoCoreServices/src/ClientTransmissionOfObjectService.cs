@@ -21,7 +21,7 @@ namespace Solbeno.Core.Services
             throw new NotSupportedException();
         }
 
-        public object PrepareTransmittedObjectForUsing(Type requestedType, object toUndecorage)
+        public object PrepareTransmittedObjectForUsing(Type requestedType, object transmittedObject)
         {
             // Only the target-type service is checked here; a missing chain executor still fails
             // below.
@@ -31,7 +31,7 @@ namespace Solbeno.Core.Services
             // processing of the received object can read it.
             DeserializationSetTargetTypeService.SetTargetType(requestedType);
 
-            return ProcessChainExecutorService.Process<object>(toUndecorage);
+            return ProcessChainExecutorService.Process<object>(transmittedObject);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Solbeno.Core.Services
             return ProcessChainExecutorService.Process<object>(obj);
         }
 
-        public object PrepareTransmittedObjectForUsing(Type requestedType, object toUndecorage)
+        public object PrepareTransmittedObjectForUsing(Type requestedType, object transmittedObject)
         {
             // Received objects are handled by the client-side service, so this direction always
             // throws.

@@ -109,8 +109,7 @@ namespace Solbeno.Services.Impl {
         public void Add(IMetadataLocatorService service, object key) {
             // Keys present in both stores take the value from service; keys only in this store
             // stay.
-            var values = service.GetMetadata(key);
-			foreach (var kvp in values) {
+            foreach (var kvp in service.GetMetadata(key)) {
                 Add(key, kvp.Key, kvp.Value);
             }
         }

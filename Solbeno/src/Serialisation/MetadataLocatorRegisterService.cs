@@ -47,7 +47,7 @@ namespace Solbeno.Serialisation
 
 		public void OverwriteMetadataWith(IMetadataLocatorService context)
 		{
-			foreach (var item in (Dictionary<object, Dictionary<string, object>>)context.GetMetadataContext())
+			foreach (var item in context.GetMetadataContext())
 			{
 				SetMetadata(item.Key, item.Value);
 			}
@@ -135,14 +135,14 @@ namespace Solbeno.Serialisation
 					{
 						throw new Exception("Tried to access metadata of a non-existent object");
 					}
-					var wr = m_usedObjects[kvp.Key];
+					var reference = m_usedObjects[kvp.Key];
 					// Objects collected since they were remembered are left out of the result.
-					if (!wr.IsAlive)
+					if (!reference.IsAlive)
 					{
 						// rencently dereferenced, skip
 						continue;
 					}
-					result.Add(wr.Target, kvp.Value);
+					result.Add(reference.Target, kvp.Value);
 				}
 				return result;
 			}

@@ -14,7 +14,7 @@ namespace Solbeno.Serialisation
         /// Used only while the constructor runs, so it is not sent with the container.
         /// </summary>
         [NonSerialized]
-        private IObjectTreeFlattenerService m_objectTreeHelperService;
+        private IObjectTreeFlattenerService m_objectTreeFlattenerService;
 
         public object Value { get; set; }
 
@@ -35,7 +35,7 @@ namespace Solbeno.Serialisation
             }
             else
             {
-                m_objectTreeHelperService = ctx.GetRegisteredService<IObjectTreeFlattenerService>();
+                m_objectTreeFlattenerService = ctx.GetRegisteredService<IObjectTreeFlattenerService>();
 
                 if (value is Expression)
                 {
@@ -46,36 +46,36 @@ namespace Solbeno.Serialisation
 
                 {
                     this.Value = value;
-                    var oi = ctx.GetRegisteredService<IObjectIdentifierLocatorService>();
-                    var om2 = ctx.GetRegisteredService<IObjectMappingRegisterService>();
-                    var ohs = ctx.GetRegisteredService<ISerializationDataHandlingStrategyService>();
+                    var identifierService = ctx.GetRegisteredService<IObjectIdentifierLocatorService>();
+                    var mappingRegister = ctx.GetRegisteredService<IObjectMappingRegisterService>();
+                    var strategyService = ctx.GetRegisteredService<ISerializationDataHandlingStrategyService>();
 
-                    IList<IFlattenTreeObjectEntry> objectTree = m_objectTreeHelperService.GetFlattenTree(value);
+                    IList<IFlattenTreeObjectEntry> objectTree = m_objectTreeFlattenerService.GetFlattenTree(value);
 
                     foreach (var flattenTreeObjectEntry in objectTree)
                     {
                         var o = flattenTreeObjectEntry.ObjectTreeEntry;
-                        this.TransferedMetadata.Add(o, "UniqueIdentifier", oi.GetIdentityForObject(o));
+                        this.TransferedMetadata.Add(o, "UniqueIdentifier", identifierService.GetIdentityForObject(o));
 
-                        om2.AddMapping(oi.GetIdentityForObject(o), o);
+                        mappingRegister.AddMapping(identifierService.GetIdentityForObject(o), o);
                         if (o is ISolbenoApplicationObject)
                         {
-                            var so = o as ISolbenoApplicationObject;
+                            var applicationObject = o as ISolbenoApplicationObject;
 
                             // Objects sharing an Id share one data dictionary; the first one seen
                             // creates it.
-                            if (!this.TransferedData.ContainsKey(so.Id))
+                            if (!this.TransferedData.ContainsKey(applicationObject.Id))
                             {
-                                this.TransferedData.Add(so.Id, new Dictionary<string, object>());
+                                this.TransferedData.Add(applicationObject.Id, new Dictionary<string, object>());
                             }
 
-                            foreach (var kvp in ohs.GetDataToTransferFromObject(o))
+                            foreach (var kvp in strategyService.GetDataToTransferFromObject(o))
                             {
                                 // Only the first value gathered for a key is kept, so later
                                 // objects with the same Id and key never overwrite it.
-                                if (!this.TransferedData[so.Id].ContainsKey(kvp.Key))
+                                if (!this.TransferedData[applicationObject.Id].ContainsKey(kvp.Key))
                                 {
-                                    this.TransferedData[so.Id].Add(kvp.Key, kvp.Value);
+                                    this.TransferedData[applicationObject.Id].Add(kvp.Key, kvp.Value);
                                 }
                             }
                         }

@@ -16,6 +16,6 @@ namespace Solbeno.Core.Services.Interfaces
         /// <summary>
         /// Turns a received object back into what the caller asked for (client side).
         /// </summary>
-        object PrepareTransmittedObjectForUsing(Type requestedType, object toUndecorage);
+        object PrepareTransmittedObjectForUsing(Type requestedType, object transmittedObject);
     }
 }

@@ -23,7 +23,7 @@ namespace InterLinq.Types
         [NonSerialized]
         private ISerializationDataHandlingStrategyService m_dataHandlingStrategyService;
         [NonSerialized]
-        private IObjectTreeFlattenerService m_objectTreeHelperService;
+        private IObjectTreeFlattenerService m_objectTreeFlattenerService;
         #endregion ISerializable
 
         #region PROPERTIES
@@ -39,10 +39,10 @@ namespace InterLinq.Types
         public CollectionTransporter(IServiceLocatorService ctx, IEnumerable values)
         {
             Values = values;
-            TransferedMetadata = (IMetadataLocatorService)new MetadataLocatorRegisterService();
+            TransferedMetadata = new MetadataLocatorRegisterService();
             TransferedData = new Dictionary<string, Dictionary<string, object>>();
             m_dataHandlingStrategyService = ctx.GetRegisteredService<ISerializationDataHandlingStrategyService>();
-            m_objectTreeHelperService = ctx.GetRegisteredService<IObjectTreeFlattenerService>();
+            m_objectTreeFlattenerService = ctx.GetRegisteredService<IObjectTreeFlattenerService>();
 
             // A string is an IEnumerable of chars; it is sent as is, with no per-character
             // registration.
@@ -54,16 +54,16 @@ namespace InterLinq.Types
             try
             {
 
-                IObjectIdentifierLocatorService ois = ctx.GetRegisteredService<IObjectIdentifierLocatorService>();
-                IObjectMappingRegisterService oms = ctx.GetRegisteredService<IObjectMappingRegisterService>();
+                IObjectIdentifierLocatorService identifierService = ctx.GetRegisteredService<IObjectIdentifierLocatorService>();
+                IObjectMappingRegisterService mappingRegister = ctx.GetRegisteredService<IObjectMappingRegisterService>();
                 // Held for the whole loop so that identities and mappings from concurrent requests
                 // do not interleave.
-                lock (oms)
+                lock (mappingRegister)
                 {
 
                     foreach (var enumerableItem in values)
                     {
-                        IList<IFlattenTreeObjectEntry> arrayOfFlatEntries = m_objectTreeHelperService.GetFlattenTree(enumerableItem);
+                        IList<IFlattenTreeObjectEntry> arrayOfFlatEntries = m_objectTreeFlattenerService.GetFlattenTree(enumerableItem);
                         foreach (var flattreeEntry in arrayOfFlatEntries)
                         {
                             var o = flattreeEntry.ObjectTreeEntry;
@@ -83,25 +83,25 @@ namespace InterLinq.Types
 
                             // The same identity goes into the metadata and the map, so the
                             // receiver can resolve objects by it.
-                            TransferedMetadata.Add(o, "UniqueIdentifier", ois.GetIdentityForObject(o));
-                            oms.AddMapping(ois.GetIdentityForObject(o), o);
+                            TransferedMetadata.Add(o, "UniqueIdentifier", identifierService.GetIdentityForObject(o));
+                            mappingRegister.AddMapping(identifierService.GetIdentityForObject(o), o);
 
                             if (o is ISolbenoApplicationObject)
                             {
-                                var sao = o as ISolbenoApplicationObject;
+                                var applicationObject = o as ISolbenoApplicationObject;
 
-                                if (!TransferedData.ContainsKey(sao.Id))
+                                if (!TransferedData.ContainsKey(applicationObject.Id))
                                 {
                                     // The first data seen for an Id wins; later copies of the same
                                     // Id only add keys not yet present.
-                                    TransferedData.Add(sao.Id, new Dictionary<string, object>());
+                                    TransferedData.Add(applicationObject.Id, new Dictionary<string, object>());
                                 }
 
-                                foreach (var keyValuePair in (Dictionary<string, object>)m_dataHandlingStrategyService.GetDataToTransferFromObject(o))
+                                foreach (var keyValuePair in m_dataHandlingStrategyService.GetDataToTransferFromObject(o))
                                 {
-                                    if (!(TransferedData[sao.Id].ContainsKey(keyValuePair.Key)))
+                                    if (!(TransferedData[applicationObject.Id].ContainsKey(keyValuePair.Key)))
                                     {
-                                        TransferedData[sao.Id].Add(keyValuePair.Key, keyValuePair.Value);
+                                        TransferedData[applicationObject.Id].Add(keyValuePair.Key, keyValuePair.Value);
                                     }
                                 }
                             }

@@ -79,13 +79,13 @@ namespace Solbeno.ProcessChains.ProcessSteps
         protected void PrepareForType(System.Type objecttype)
         {
             //creates containers for objects based on their type info
-            var storeNSO = ChangeTrackingCacheService.GetStoreOfNonSolbenoObjectsOriginalData();
+            var store = ChangeTrackingCacheService.GetStoreOfNonSolbenoObjectsOriginalData();
 
-            lock (storeNSO)
+            lock (store)
             {
-                if (typeof(IIdentifiable).IsAssignableFrom(objecttype) && !storeNSO.ContainsKey(objecttype))
+                if (typeof(IIdentifiable).IsAssignableFrom(objecttype) && !store.ContainsKey(objecttype))
                 {
-                    storeNSO[objecttype] = new Dictionary<object, Dictionary<string, object>>();
+                    store[objecttype] = new Dictionary<object, Dictionary<string, object>>();
                 }
             }
         }
@@ -107,7 +107,7 @@ namespace Solbeno.ProcessChains.ProcessSteps
                 return;
             }
 
-            var sNO = ChangeTrackingCacheService.GetStoreOfNonSolbenoObjectsOriginalData();
+            var store = ChangeTrackingCacheService.GetStoreOfNonSolbenoObjectsOriginalData();
 
             System.Type objType = o.GetType();
             
@@ -115,17 +115,17 @@ namespace Solbeno.ProcessChains.ProcessSteps
             if (!(objType.IsPrimitive || objType == typeof(string)))
             {
                 // The store is shared between requests, so all writes happen under its lock.
-                lock (sNO)
+                lock (store)
                 {
                     // The object is the key, so a second snapshot of the same object replaces the
                     // first one.
-                    sNO[objType][o] = new Dictionary<string, object>();
+                    store[objType][o] = new Dictionary<string, object>();
                     foreach (var field in ObjectHierarchyFlattenerService.FieldInfoLookup[objType])
                     {
                         object value = field.GetValue(o);
                         try
                         {
-                            sNO[objType][o][field.Name] = value;
+                            store[objType][o][field.Name] = value;
                         }
                         catch
                         {

@@ -25,8 +25,7 @@ namespace Solbeno.ProcessChains.ProcessSteps
             {
                 try
                 {
-                    var flatTreeService = ObjectHierarchyFlattenerService;
-                    List<object> flatobjects = flatTreeService.Flatten(item);
+                    List<object> flatobjects = ObjectHierarchyFlattenerService.Flatten(item);
                     foreach (var o in flatobjects)
                     {
                         // The store must exist before AddObjectData indexes it by type.

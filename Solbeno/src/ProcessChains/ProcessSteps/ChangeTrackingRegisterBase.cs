@@ -25,7 +25,7 @@ namespace Solbeno.ProcessChains.ProcessSteps
     {
         #region PROPERTIES
         /// <summary>
-        /// Not used by the methods shown; callers pass their own handledObjects list instead.
+        /// Not used by any method; callers pass their own handledObjects list instead.
         /// </summary>
         private List<object> m_handledObjects = new List<object>();
 
@@ -93,7 +93,7 @@ namespace Solbeno.ProcessChains.ProcessSteps
         /// Adding obj to handledObjects before recursing stops cycles; without it, an object that
         /// refers back to itself would recurse without end.
         /// </summary>
-        protected void HandleInterLinqApplicationObject(ISolbenoApplicationObject obj, List<object> handledObjects)
+        protected void HandleSolbenoApplicationObject(ISolbenoApplicationObject obj, List<object> handledObjects)
         {
             // List.Contains compares with Equals, so an object that overrides Equals can be
             // skipped as if it were already visited.
@@ -126,7 +126,7 @@ namespace Solbeno.ProcessChains.ProcessSteps
                 {
                     // Strings and value types are leaves and are not walked; null values are
                     // skipped too.
-                    HandleInterLinqApplicationObject(keyvalue.Value as ISolbenoApplicationObject, handledObjects);
+                    HandleSolbenoApplicationObject(keyvalue.Value as ISolbenoApplicationObject, handledObjects);
                 }
                     //upon other non-primitive values - handle them
                 else if (!(keyvalue.Value is ValueType ||
@@ -152,14 +152,11 @@ namespace Solbeno.ProcessChains.ProcessSteps
             handledObjects.Add(obj);
 
             var flatObjTree = ObjectHierarchyFlattenerService.Flatten(obj);
-
-            // The cast assumes Flatten returns a List<object>; any other return type throws
-            // InvalidCastException.
-            foreach (var currObj in (List<object>)flatObjTree)
+            foreach (var currObj in flatObjTree)
             {
                 if (currObj is ISolbenoApplicationObject)
                 {
-                    HandleInterLinqApplicationObject(currObj as ISolbenoApplicationObject, handledObjects);
+                    HandleSolbenoApplicationObject(currObj as ISolbenoApplicationObject, handledObjects);
                 }
                 else
                 {

@@ -22,7 +22,7 @@ namespace Solbeno.ProcessChains.ProcessSteps
             {
                 if (item is ISolbenoApplicationObject)
                 {
-                    HandleInterLinqApplicationObject(item as ISolbenoApplicationObject, handledObjects);
+                    HandleSolbenoApplicationObject(item as ISolbenoApplicationObject, handledObjects);
                 }
                 else
                 {

@@ -17,7 +17,7 @@ namespace Solbeno.ProcessChains.ProcessSteps
 
             if (toProcess.Value is ISolbenoApplicationObject)
             {
-                HandleInterLinqApplicationObject(toProcess.Value as ISolbenoApplicationObject, handledObjects);
+                HandleSolbenoApplicationObject(toProcess.Value as ISolbenoApplicationObject, handledObjects);
             }
             else if (!(toProcess.Value is ValueType || toProcess.Value is string) && toProcess.Value != null)
             {

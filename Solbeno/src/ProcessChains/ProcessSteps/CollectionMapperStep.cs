@@ -86,7 +86,7 @@ namespace Solbeno.ProcessChains.ProcessSteps
                 //add flat objects to the registry; reference them by ID
                 foreach (var entity in toProcess.Values)
                 {
-                    foreach (var obj in (List<object>)ObjectHierarchyFlattenerService.Flatten(entity))
+                    foreach (var obj in ObjectHierarchyFlattenerService.Flatten(entity))
                     {
                         // An object without a transferred identifier gets a fresh GUID, so it is still
                         // registered, but under a key no other side knows.

@@ -61,9 +61,7 @@ namespace Solbeno.ProcessChains.ProcessSteps
         /// <returns></returns>
         protected override CollectionTransporter Convert(IEnumerable toProcess)
         {
-            var transporter = new CollectionTransporter(ServiceLocatorService, toProcess);
-
-            return transporter;
+            return new CollectionTransporter(ServiceLocatorService, toProcess);
         }
 
         public override bool CanProcess(IEnumerable toProcess)

@@ -20,9 +20,7 @@ namespace Solbeno.ProcessChains.ProcessSteps
         {
             // The cast cannot fail when CanProcess has been checked first, because that check is
             // "is TargetType".
-            var convertedObject = (TargetType) toProcess;
-
-            return convertedObject;
+            return (TargetType) toProcess;
         }
 
         /// <summary>
