@@ -75,7 +75,7 @@ namespace Client
 
                 // 100 * 200 gives 20000; the same operands are sent to the server and then
                 // computed locally so the two printed results can be compared.
-                MultiplyRequest request = new MultiplyRequest() { Number1 = 100, Number2 = 200 }; ;
+                MultiplyRequest request = new MultiplyRequest() { Number1 = 100, Number2 = 200 };
 
                 double result = Convert.ToDouble(client.Process(request));
 

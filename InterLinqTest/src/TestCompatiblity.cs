@@ -28,12 +28,12 @@ namespace InterLinq.Test
         [TestMethod]
         public void TestVistaBinaryFormatterNoSerialiableObject()
         {
-          TestNormalStruct tns = new TestNormalStruct();
+          TestNormalStruct testStruct = new TestNormalStruct();
           BinaryFormatter binFormatter = new BinaryFormatter();
           MemoryStream mem = new MemoryStream();
           try
           {
-            binFormatter.Serialize(mem, tns);
+            binFormatter.Serialize(mem, testStruct);
             Assert.Fail("should need Serializable attribute");
           }
           catch (SerializationException)
@@ -49,12 +49,12 @@ namespace InterLinq.Test
         [TestMethod]
         public void TestVistaBinaryFormatterSerialiableObject()
         {
-          TestSerialiableStruct tns = new TestSerialiableStruct();
+          TestSerialiableStruct testStruct = new TestSerialiableStruct();
           BinaryFormatter binFormatter = new BinaryFormatter();
           MemoryStream mem = new MemoryStream();
           try
           {
-            binFormatter.Serialize(mem, tns);
+            binFormatter.Serialize(mem, testStruct);
             Assert.IsTrue(true);
           }
           catch
@@ -66,12 +66,12 @@ namespace InterLinq.Test
         [TestMethod]
         public void TestVistaDataContractSerializerSerialiableObject()
         {
-          TestSerialiableStruct tns = new TestSerialiableStruct();
-          DataContractSerializer binFormatter = new DataContractSerializer(typeof(TestSerialiableStruct));
+          TestSerialiableStruct testStruct = new TestSerialiableStruct();
+          DataContractSerializer serializer = new DataContractSerializer(typeof(TestSerialiableStruct));
           MemoryStream mem = new MemoryStream();
           try
           {
-            binFormatter.WriteObject(mem, tns);
+            serializer.WriteObject(mem, testStruct);
             Assert.IsTrue(true);
           }
           catch
@@ -87,12 +87,12 @@ namespace InterLinq.Test
         [TestMethod]
         public void TestVistaDataContractSerializerNoSerialiableObject()
         {
-          TestNormalStruct tns = new TestNormalStruct();
-          DataContractSerializer binFormatter = new DataContractSerializer(typeof(TestNormalStruct));
+          TestNormalStruct testStruct = new TestNormalStruct();
+          DataContractSerializer serializer = new DataContractSerializer(typeof(TestNormalStruct));
           MemoryStream mem = new MemoryStream();
           try
           {
-            binFormatter.WriteObject(mem, tns);
+            serializer.WriteObject(mem, testStruct);
             Assert.IsTrue(true);
           }
           catch

@@ -35,11 +35,11 @@ namespace InterLinq.Test
           // The sample data lives in memory, so every test starts from a fresh copy and no change
           // carries over between tests.
           Dictionary<Type, System.Collections.IList> linqData = SampleDataFactory.CreateInterLinqOrdersWithContent(2, 10);
-          ObjectQueryHandler ihandler = new ObjectQueryHandler(new ObjectBasedDataSource(linqData));
+          ObjectQueryHandler queryHandler = new ObjectQueryHandler(new ObjectBasedDataSource(linqData));
 
           // The server must be started before any client is created, because the clients connect
           // to this address when they are built.
-          IServer server = InterLinqServer.GetVelratoServerForInterLinq(ihandler, ihandler, "TestSampleApplication.RequestHandler.Server.Internal.xaml", "TestSampleApplication.RequestHandler.Server.Application.xaml", "net.tcp://localhost:9876/InterLinqService");
+          IServer server = InterLinqServer.GetVelratoServerForInterLinq(queryHandler, queryHandler, "TestSampleApplication.RequestHandler.Server.Internal.xaml", "TestSampleApplication.RequestHandler.Server.Application.xaml", "net.tcp://localhost:9876/InterLinqService");
 
           try
           {
@@ -115,10 +115,10 @@ namespace InterLinq.Test
         /// Creates a client with the cache based lazy load profile on the fixed test address; the
         /// new GUID keeps every client id unique.
         /// </summary>
-        private static void GetClient(out ClientContext ctx1, out IServiceLocatorService serviceLocator1)
+        private static void GetClient(out ClientContext ctx, out IServiceLocatorService serviceLocator)
         {
-          IClient client1;
-          InterLinqClientFactory.CreateVelratoClientForInterlinq("TestSampleApplication.RequestHandler.Client.Internal.xaml", "CacheBasedLazyLoadProfile_Server.xaml", "CacheBasedLazyLoadProfile.xaml", "Client with id:" + Guid.NewGuid(), "net.tcp://localhost:9876/InterLinqService", out client1, out ctx1, out serviceLocator1);
+          IClient client;
+          InterLinqClientFactory.CreateVelratoClientForInterlinq("TestSampleApplication.RequestHandler.Client.Internal.xaml", "CacheBasedLazyLoadProfile_Server.xaml", "CacheBasedLazyLoadProfile.xaml", "Client with id:" + Guid.NewGuid(), "net.tcp://localhost:9876/InterLinqService", out client, out ctx, out serviceLocator);
         }
 
         [TestMethod]
@@ -129,9 +129,9 @@ namespace InterLinq.Test
         public void TestConflictResolution()
         {
           Dictionary<Type, System.Collections.IList> linqData = SampleDataFactory.CreateInterLinqOrdersWithContent(2,10);
-          ObjectQueryHandler ihandler = new ObjectQueryHandler(new ObjectBasedDataSource(linqData));
+          ObjectQueryHandler queryHandler = new ObjectQueryHandler(new ObjectBasedDataSource(linqData));
 
-          IServer server = InterLinqServer.GetVelratoServerForInterLinq(ihandler, ihandler, "TestSampleApplication.RequestHandler.Server.Internal.xaml", "TestSampleApplication.RequestHandler.Server.Application.xaml", "net.tcp://localhost:9876/InterLinqService");
+          IServer server = InterLinqServer.GetVelratoServerForInterLinq(queryHandler, queryHandler, "TestSampleApplication.RequestHandler.Server.Internal.xaml", "TestSampleApplication.RequestHandler.Server.Application.xaml", "net.tcp://localhost:9876/InterLinqService");
 
           try
           {
@@ -238,9 +238,9 @@ namespace InterLinq.Test
         public void RunRaceConditions()
         {
           Dictionary<Type, System.Collections.IList> linqData = SampleDataFactory.CreateInterLinqOrdersWithContent(2, 10);
-          ObjectQueryHandler ihandler = new ObjectQueryHandler(new ObjectBasedDataSource(linqData));
+          ObjectQueryHandler queryHandler = new ObjectQueryHandler(new ObjectBasedDataSource(linqData));
 
-          IServer server = InterLinqServer.GetVelratoServerForInterLinq(ihandler, ihandler, "TestSampleApplication.RequestHandler.Server.Internal.xaml", "TestSampleApplication.RequestHandler.Server.Application.xaml", "net.tcp://localhost:9876/InterLinqService");
+          IServer server = InterLinqServer.GetVelratoServerForInterLinq(queryHandler, queryHandler, "TestSampleApplication.RequestHandler.Server.Internal.xaml", "TestSampleApplication.RequestHandler.Server.Application.xaml", "net.tcp://localhost:9876/InterLinqService");
 
           try
           {
@@ -258,12 +258,12 @@ namespace InterLinq.Test
             Thread w1 = GetWriterThread(200, 5);
             Thread w2 = GetWriterThread(150, 2);
             Thread w3 = GetWriterThread(150, 3);
-            List<Thread> ws = new List<Thread>();
+            List<Thread> writers = new List<Thread>();
             // Ten heavier writers each insert 100 products per round while the count stays at 100
             // or less.
             for (int j = 0; j < 10; j++)
             {
-              ws.Add(GetWriterThread(100, 100));
+              writers.Add(GetWriterThread(100, 100));
             }
 
             Thread r1 = GetReaderThread();
@@ -277,7 +277,7 @@ namespace InterLinq.Test
             r2.Start();
             r3.Start();
 
-            foreach (Thread t in ws)
+            foreach (Thread t in writers)
             {
               t.Start();
               // Writers start 100 ms apart, so their first rounds do not all hit the server at
@@ -292,7 +292,7 @@ namespace InterLinq.Test
             // The threads only check this flag at the top of their loop, so each is waited for
             // before the server stops.
             stop = true;
-            foreach (Thread t in ws.Concat(new[] { w1, w2, w3, r1, r2, r3 }))
+            foreach (Thread t in writers.Concat(new[] { w1, w2, w3, r1, r2, r3 }))
             {
               t.Join();
             }
@@ -305,10 +305,9 @@ namespace InterLinq.Test
         }
         private Boolean stop = false;
 
-        private Thread GetWriterThread(int c1, int c2)
+        private Thread GetWriterThread(int deleteAboveCount, int insertCount)
         {
-          Thread writer;
-          writer = new Thread(delegate()
+          Thread writer = new Thread(delegate()
           {
             IClient client;
             ClientContext ctx;
@@ -325,7 +324,7 @@ namespace InterLinq.Test
                 p.Name = newString;
               }
 
-              if (data.Length > c1)
+              if (data.Length > deleteAboveCount)
               {
                 for (var i = 0; i < 30; i++)
                 {
@@ -334,7 +333,7 @@ namespace InterLinq.Test
               }
               else
               {
-                for (var i = 0; i < c2; i++)
+                for (var i = 0; i < insertCount; i++)
                 {
                   serviceLocator.GetRegisteredService<IChangeHandlerService>().InsertOnSubmit(new InterLinqProduct(newString, 10));
                 }

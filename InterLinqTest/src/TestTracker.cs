@@ -142,27 +142,25 @@ namespace InterLinq.Test
 				IClient client;
 				SampleDataContext ctx;
 				GetClient(out clientServiceLocator, out client, out ctx);
-
-				// Only the first order is used, despite the variable name.
-				var lastOrder = ctx.Orders.ToArray()[0];
-				Assert.IsTrue(lastOrder.OrderPositions is ObservableList<IOrderPosition>);
-				var list = lastOrder.OrderPositions as ObservableList<IOrderPosition>;
+				var firstOrder = ctx.Orders.ToArray()[0];
+				Assert.IsTrue(firstOrder.OrderPositions is ObservableList<IOrderPosition>);
+				var list = firstOrder.OrderPositions as ObservableList<IOrderPosition>;
 				// The new position gets the client locator so its changes are tracked by this
 				// client.
 				list.Add(new InterLinqOrderPosition(10, ctx.Products.ToArray()[0])
 					{
 						AttachedServiceLocatorService = clientServiceLocator
 					});
-				lastOrder.OrderPositions[0].Count = 999;
+				firstOrder.OrderPositions[0].Count = 999;
 				clientServiceLocator.GetRegisteredService<IChangeHandlerService>().SubmitChanges();
 				// Querying again after the submit should return the server state; positions are
 				// compared by id and count.
 				var orders = ctx.Orders.ToArray();
-				var lastOrder2 = orders[0];
-				for (var i = 0;i < lastOrder.OrderPositions.Count;i++)
+				var reloadedFirstOrder = orders[0];
+				for (var i = 0;i < firstOrder.OrderPositions.Count;i++)
 				{
-					Assert.AreEqual(lastOrder.OrderPositions[i].Id, lastOrder2.OrderPositions[i].Id);
-					Assert.AreEqual(lastOrder.OrderPositions[i].Count, lastOrder2.OrderPositions[i].Count);
+					Assert.AreEqual(firstOrder.OrderPositions[i].Id, reloadedFirstOrder.OrderPositions[i].Id);
+					Assert.AreEqual(firstOrder.OrderPositions[i].Count, reloadedFirstOrder.OrderPositions[i].Count);
 				}
 			}
 			finally

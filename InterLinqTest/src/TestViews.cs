@@ -308,16 +308,16 @@ namespace InterLinq.Test
                 // the view was not built with AsReadOnly. That is the difference this test checks
                 // against RunLinqBasedView, which uses the InterLinq sample objects.
                 Assert.IsTrue(viewsFromDbContext[0].GetIsReadOnly("ProductName"));
-                bool exception = false;
+                bool exceptionThrown = false;
                 try
                 {
                     viewsFromDbContext[0].SetValue("ProductName", "Gugus");
                 }
                 catch (NotSupportedException)
                 {
-                    exception = true;
+                    exceptionThrown = true;
                 }
-                Assert.IsTrue(exception);
+                Assert.IsTrue(exceptionThrown);
             }
             finally
             {
@@ -389,12 +389,12 @@ namespace InterLinq.Test
                 {
                     var productsFromDbContext = from p in dataContext.Products select p;
 
-                    var viewsFromDbContext = productsFromDbContext.ToArray()[0];
+                    var firstProduct = productsFromDbContext.ToArray()[0];
 
                     // This passes only if the recorded change was applied while the object was
                     // loaded. The server-side product was never modified, so reading it directly
                     // would still give the original name.
-                    Assert.AreEqual(viewsFromDbContext.Name, "Gugus");
+                    Assert.AreEqual(firstProduct.Name, "Gugus");
                 }
             }
             finally

@@ -43,7 +43,7 @@ namespace InterLinq.Test
             Dictionary<Type, System.Collections.IList> storage = SampleDataFactory.
                 CreateInterLinqOrdersWithContent(AmountOfProductsToCreate, AmountOfProductsToCreate);
 
-            IQueryable<IProduct> le = ((List<IProduct>)storage[typeof(IProduct)]).AsQueryable();
+            IQueryable<IProduct> products = ((List<IProduct>)storage[typeof(IProduct)]).AsQueryable();
             // One query handler is shared by every client session, so all clients read and write
             // the same storage dictionary; this is what lets a second client see changes submitted
             // by the first.
@@ -64,7 +64,7 @@ namespace InterLinq.Test
                 // registrations below use services that only exist once the handler files are
                 // loaded. Moving those calls above this line would leave GetRegisteredService with
                 // nothing to return.
-                RequestHandlerEngine serverSide = RequestHandlerEngine.Create(serverSideServiceLocator,
+                RequestHandlerEngine engine = RequestHandlerEngine.Create(serverSideServiceLocator,
                     RequestHandlerLoader.Load("TestSampleApplication.RequestHandler.Server.Application.xaml"),
                     RequestHandlerLoader.Load("TestSampleApplication.RequestHandler.Server.Internal.xaml"));
 
@@ -75,7 +75,7 @@ namespace InterLinq.Test
                 serverSideServiceLocator.GetRegisteredService<InterLinq.Services.Interface.IBackendProviderRegisterService>().
                    SetBackendProvider(queryHandler);
 
-                return serverSide;
+                return engine;
             });
             return server;
         }
@@ -144,7 +144,7 @@ namespace InterLinq.Test
             IServer server = GetServer(8);
             try
             {
-                Utils.PerformanceMeasurements pm = new Utils.PerformanceMeasurements();
+                Utils.PerformanceMeasurements measurements = new Utils.PerformanceMeasurements();
                 server.Start();
                 ServiceRegistrationLocatorService clientServiceLocator;
                 IClient client;
@@ -158,10 +158,10 @@ namespace InterLinq.Test
                 // tracked. The assert makes a different list type fail here instead of giving a
                 // misleading result later.
                 Assert.IsTrue(firstOrder.OrderPositions is ObservableList<IOrderPosition>);
-                ObservableList<IOrderPosition> lol = firstOrder.OrderPositions as ObservableList<IOrderPosition>;
+                ObservableList<IOrderPosition> positions = firstOrder.OrderPositions as ObservableList<IOrderPosition>;
                 // The new position gets the client locator so its changes go through this client's
                 // change handler.
-                lol.Add(new InterLinqOrderPosition(10, ctx.Products.ToArray()[0]){
+                positions.Add(new InterLinqOrderPosition(10, ctx.Products.ToArray()[0]){
                     AttachedServiceLocatorService = clientServiceLocator
                 });
                 // Position 0 was loaded from the server, so this checks that an edit to an
@@ -172,15 +172,15 @@ namespace InterLinq.Test
 
                 // Queries again after submitting, then compares the positions against the locally
                 // changed order by Id and Count.
-                IOrder[] dude = ctx.Orders.ToArray();
-                IOrder dude2 = dude[0];
+                IOrder[] reloadedOrders = ctx.Orders.ToArray();
+                IOrder reloadedFirstOrder = reloadedOrders[0];
 
                 // Loops over the local list's count, so the query result must hold at least as
-                // many positions, or indexing dude2 throws.
-                for (int dude3 = 0; dude3 < firstOrder.OrderPositions.Count; dude3++)
+                // many positions, or indexing reloadedFirstOrder throws.
+                for (int i = 0; i < firstOrder.OrderPositions.Count; i++)
                 {
-                    Assert.AreEqual(firstOrder.OrderPositions[dude3].Id, dude2.OrderPositions[dude3].Id);
-                    Assert.AreEqual(firstOrder.OrderPositions[dude3].Count, dude2.OrderPositions[dude3].Count);
+                    Assert.AreEqual(firstOrder.OrderPositions[i].Id, reloadedFirstOrder.OrderPositions[i].Id);
+                    Assert.AreEqual(firstOrder.OrderPositions[i].Count, reloadedFirstOrder.OrderPositions[i].Count);
                 }
             }
             finally
@@ -265,8 +265,8 @@ namespace InterLinq.Test
                 SampleDataContext ctx2;
                 GetClient(out client2ServiceLocator, out client2, out ctx2);
 
-                var le = ctx.Products.ToArray();
-                int countleBefor = le.Count();
+                var products = ctx.Products.ToArray();
+                int countBefore = products.Count();
 
                 InterLinqProduct newProd = new InterLinqProduct("TEST", 1);
                 // InsertOnSubmit only queues the product; nothing reaches the server until
@@ -276,9 +276,9 @@ namespace InterLinq.Test
 
                 // The second client queries after the submit, so its count of products must be
                 // exactly one higher than the first client's count before the insert.
-                var le2 = ctx2.Products.ToArray();
-                int countle2After = le2.Count();
-                Assert.IsTrue(countle2After == countleBefor + 1);
+                var productsOfClient2 = ctx2.Products.ToArray();
+                int countAfter = productsOfClient2.Count();
+                Assert.IsTrue(countAfter == countBefore + 1);
             }
             finally
             {
@@ -303,12 +303,12 @@ namespace InterLinq.Test
                 SampleDataContext ctx;
 
                 GetClient(out clientServiceLocator, out client, out ctx);
-                var le = ctx.Orders.ToArray();
-                var lemc = le[0];
-                int countBefore = lemc.OrderPositions.Count();
+                var orders = ctx.Orders.ToArray();
+                var firstOrder = orders[0];
+                int countBefore = firstOrder.OrderPositions.Count();
                 // The position is added without calling InsertOnSubmit. The test checks that
                 // adding to a tracked list of a loaded order is enough to persist it.
-                lemc.OrderPositions.Add(new InterLinqOrderPosition(99, ctx.Products.ToArray()[0]));
+                firstOrder.OrderPositions.Add(new InterLinqOrderPosition(99, ctx.Products.ToArray()[0]));
                 
                 clientServiceLocator.GetRegisteredService<IChangeHandlerService>().SubmitChanges();
 
@@ -320,9 +320,9 @@ namespace InterLinq.Test
                 // the changed data.
                 GetClient(out client2ServiceLocator, out client2, out ctx2);
 
-                var le2 = ctx2.Orders.ToArray()[0];
+                var firstOrderOfClient2 = ctx2.Orders.ToArray()[0];
 
-                int countAfter = le2.OrderPositions.Count();
+                int countAfter = firstOrderOfClient2.OrderPositions.Count();
 
                 Assert.IsTrue(countAfter== countBefore +1);
             }
@@ -355,17 +355,17 @@ namespace InterLinq.Test
                 SampleDataContext ctx2;
                 GetClient(out client2ServiceLocator, out client2, out ctx2);
 
-                var le = ctx.Products.ToArray();
-                int countleBefor = le.Count();
+                var products = ctx.Products.ToArray();
+                int countBefore = products.Count();
 
                 // DeleteOnSubmit takes an ISolbenoApplicationObject, so the product is cast; a
                 // product that does not implement it would be passed as null.
                 clientServiceLocator.GetRegisteredService<IChangeHandlerService>().DeleteOnSubmit(ctx.Products.ToArray()[0] as ISolbenoApplicationObject);
                 clientServiceLocator.GetRegisteredService<IChangeHandlerService>().SubmitChanges();
 
-                var le2 = ctx2.Products.ToArray();
+                var productsOfClient2 = ctx2.Products.ToArray();
 
-                Assert.IsTrue(le2.Count() == countleBefor - 1);
+                Assert.IsTrue(productsOfClient2.Count() == countBefore - 1);
             }
             finally
             {
@@ -390,13 +390,13 @@ namespace InterLinq.Test
                 SampleDataContext ctx;
 
                 GetClient(out clientServiceLocator, out client, out ctx);
-                var le = ctx.Orders.ToArray();
-                var lemc = le[0];
-                int countBefore = lemc.OrderPositions.Count();
+                var orders = ctx.Orders.ToArray();
+                var firstOrder = orders[0];
+                int countBefore = firstOrder.OrderPositions.Count();
                 // Removing from a loaded order's list, without DeleteOnSubmit, has to be enough to
                 // remove the position on the server. This needs the order to have at least one
                 // position.
-                lemc.OrderPositions.RemoveAt(0);
+                firstOrder.OrderPositions.RemoveAt(0);
                 
                 clientServiceLocator.GetRegisteredService<IChangeHandlerService>().SubmitChanges();
 
@@ -405,9 +405,9 @@ namespace InterLinq.Test
                 SampleDataContext ctx2;
 
                 GetClient(out client2ServiceLocator, out client2, out ctx2);
-                var le2 = ctx2.Orders.ToArray()[0];
+                var firstOrderOfClient2 = ctx2.Orders.ToArray()[0];
 
-                int countAfter = le2.OrderPositions.Count();
+                int countAfter = firstOrderOfClient2.OrderPositions.Count();
 
                 Assert.IsTrue(countAfter == countBefore - 1);
             }

@@ -106,12 +106,12 @@ namespace InterLinq.Test {
 		public void RunLinqBasedView() {
 			Dictionary<Type, IList> collection;
 			ObjectQueryHandler queryHandler;
-			IQueryable<IProduct> orders;
+			IQueryable<IProduct> products;
 			IServer server;
 			ServiceRegistrationLocatorService serviceLocator;
 			IClient client;
 			collection = SampleDataFactory.CreateInterLinqOrdersWithContent(2, 10);
-			orders = ((List<IProduct>)collection[typeof(IProduct)]).AsQueryable();
+			products = ((List<IProduct>)collection[typeof(IProduct)]).AsQueryable();
 			queryHandler = new ObjectQueryHandler(new Shared.ObjectBasedDataSource(collection));
 			// The factory is called for each id and builds a new locator each time, but every
 			// engine shares the one queryHandler, so all sessions work on the same sample
@@ -153,8 +153,8 @@ namespace InterLinq.Test {
 				client.ProcessLocal(new ResolveProcessChainDependenciesRequest());
 				client.Process(new SetupServicesRequest());
 				client.ProcessLocal(new SetupServicesRequest());
-				var qu = from p in context.Products select new GenericView(new InternalData[] { new InternalData(p, "Name as ProductName") });
-				GenericView[] views = qu.ToArray();
+				var query = from p in context.Products select new GenericView(new InternalData[] { new InternalData(p, "Name as ProductName") });
+				GenericView[] views = query.ToArray();
 				// The first view is compared with the first record in the source list, which
 				// assumes the query returns records in the collection's order.
 				Assert.AreEqual(views[0].GetValue<string>("ProductName"), ((IProduct)collection[typeof(IProduct)][0]).Name);
@@ -167,19 +167,19 @@ namespace InterLinq.Test {
 				Assert.AreEqual(context.Products.ToArray()[0].Name, "Gugus");
 				// AsReadOnly is the only difference from the query above, and it must make the
 				// view refuse writes.
-				var queReadOnly = from p in context.Products select new GenericView(new InternalData[] { new InternalData(p, "Name as ProductName") }).AsReadOnly();
-				GenericView[] viewsReadOnly = queReadOnly.ToArray();
+				var readOnlyQuery = from p in context.Products select new GenericView(new InternalData[] { new InternalData(p, "Name as ProductName") }).AsReadOnly();
+				GenericView[] viewsReadOnly = readOnlyQuery.ToArray();
 				Assert.AreEqual(viewsReadOnly[0].GetValue<string>("ProductName"), ((IProduct)collection[typeof(IProduct)][0]).Name);
 				Assert.IsTrue(viewsReadOnly[0].GetIsReadOnly("ProductName"));
 				// The flag is set only by a NotSupportedException. Any other exception escapes the
 				// test, and a write that succeeds leaves the flag false, which fails the assert.
-				bool fail = false;
+				bool exceptionThrown = false;
 				try {
 					viewsReadOnly[0].SetValue("ProductName", "Gugus1");
 				} catch (NotSupportedException) {
-					fail = true;
+					exceptionThrown = true;
 				}
-				Assert.IsTrue(fail);
+				Assert.IsTrue(exceptionThrown);
 			} finally {
 				server.Stop();
 			}
@@ -193,14 +193,14 @@ namespace InterLinq.Test {
 		public void RunLinqBasedViewWithOrthogonalObjects() {
 			Dictionary<Type, IList> collection;
 			ObjectQueryHandler queryHandler;
-			IQueryable<IProduct> orders;
+			IQueryable<IProduct> products;
 			IServer server;
 			ServiceRegistrationLocatorService serviceLocator;
 			IClient client;
 			// The WPF sample data is the only difference from RunLinqBasedView, and here even the
 			// plain view is expected to be read-only.
 			collection = SampleDataFactory.CreateWPFOrdersWithContent(2, 10);
-			orders = ((List<IProduct>)collection[typeof(IProduct)]).AsQueryable();
+			products = ((List<IProduct>)collection[typeof(IProduct)]).AsQueryable();
 			queryHandler = new ObjectQueryHandler(new Shared.ObjectBasedDataSource(collection));
 			server = WcfBasedServer.Create((id) => {
 				ServiceRegistrationLocatorService locatorService = new ServiceRegistrationLocatorService();
@@ -227,17 +227,17 @@ namespace InterLinq.Test {
 				client.ProcessLocal(new ResolveProcessChainDependenciesRequest());
 				client.Process(new SetupServicesRequest());
 				client.ProcessLocal(new SetupServicesRequest());
-				var qu = from p in context.Products select new GenericView(new InternalData[] { new InternalData(p, "Name as ProductName") });
-				GenericView[] views = qu.ToArray();
+				var query = from p in context.Products select new GenericView(new InternalData[] { new InternalData(p, "Name as ProductName") });
+				GenericView[] views = query.ToArray();
 				Assert.AreEqual(views[0].GetValue<string>("ProductName"), ((IProduct)collection[typeof(IProduct)][0]).Name);
 				Assert.IsTrue(views[0].GetIsReadOnly("ProductName"));
-				bool fail = false;
+				bool exceptionThrown = false;
 				try {
 					views[0].SetValue("ProductName", "Gugus");
 				} catch (NotSupportedException) {
-					fail = true;
+					exceptionThrown = true;
 				}
-				Assert.IsTrue(fail);
+				Assert.IsTrue(exceptionThrown);
 			} finally {
 				server.Stop();
 			}
@@ -251,12 +251,12 @@ namespace InterLinq.Test {
 		public void RunPendingChangesWhileLoadingAnObject() {
 			Dictionary<Type, IList> collection;
 			ObjectQueryHandler queryHandler;
-			IQueryable<IProduct> orders;
+			IQueryable<IProduct> products;
 			IServer server;
 			ServiceRegistrationLocatorService serviceLocator;
 			IClient client;
 			collection = SampleDataFactory.CreateInterLinqOrdersWithContent(2, 10);
-			orders = ((List<IProduct>)collection[typeof(IProduct)]).AsQueryable();
+			products = ((List<IProduct>)collection[typeof(IProduct)]).AsQueryable();
 			queryHandler = new ObjectQueryHandler(new Shared.ObjectBasedDataSource(collection));
 			server = WcfBasedServer.Create((id) => {
 				ServiceRegistrationLocatorService locatorService = new ServiceRegistrationLocatorService();
@@ -287,8 +287,8 @@ namespace InterLinq.Test {
 				// by the id as a string, the runtime type and the current version, so it must
 				// match the object the query returns for the change to be applied.
 				serviceLocator.GetRegisteredService<IAppliedChangesOnObjectsCollectorService>().DepositeValueChangedByObjectIdEntry("Name", "Gugus", ((IProduct)collection[typeof(IProduct)][0]).Id.ToString(), collection[typeof(IProduct)][0].GetType(), ((IVersionedObject)collection[typeof(IProduct)][0]).GetVersion());
-				var qu = from p in context.Products select p;
-				IProduct product = qu.ToArray()[0];
+				var query = from p in context.Products select p;
+				IProduct product = query.ToArray()[0];
 				// The loaded product must already carry the pending value, although no submit took
 				// place.
 				Assert.AreEqual(product.Name, "Gugus");

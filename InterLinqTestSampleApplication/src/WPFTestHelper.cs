@@ -20,13 +20,6 @@ namespace InterLinq.Test
         /// </summary>
         public static void RunTest(CrossAppDomainDelegate toRun)
         {
-            var blubb = new List<Type>();
-
-            foreach (var x in blubb)
-            {
-                Console.Write(x.Name);
-            }
-
             AppDomainSetup ads = new AppDomainSetup();
             ads.ApplicationBase = Directory.GetCurrentDirectory();
 

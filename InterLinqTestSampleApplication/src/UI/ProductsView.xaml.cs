@@ -22,7 +22,7 @@ namespace InterLinq.Test.UI
         private string m_searchValue;
         private AsnychPagedCollection<IProduct> m_pagedEntries;
         private IProduct m_selectedProduct;
-        private IServiceLocatorService m_ctx;
+        private IServiceLocatorService m_serviceLocator;
         private object m_query = 1;
         
         
@@ -31,14 +31,14 @@ namespace InterLinq.Test.UI
             InitializeComponent();
         }
 
-        public ProductsView(IQueryable<IProduct> data, IServiceLocatorService ctx) : this()
+        public ProductsView(IQueryable<IProduct> data, IServiceLocatorService serviceLocator) : this()
         {
             Check.ArgumentNotNull(data, "data");
 
             m_data = data;
             DoASearch();
 
-            m_ctx = ctx;
+            m_serviceLocator = serviceLocator;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -63,8 +63,8 @@ namespace InterLinq.Test.UI
             
             // Local copy, so the query captures a fixed string.
             var searchValue = m_searchValue;
-            var x = m_data.OrderBy(z => z.Name).Where(p => p.Name.Contains(searchValue)).FirstOrDefault();
-            if (x == null)
+            var firstMatch = m_data.OrderBy(z => z.Name).Where(p => p.Name.Contains(searchValue)).FirstOrDefault();
+            if (firstMatch == null)
             {
                 m_scrollBar.Value = 0;
             }
@@ -73,8 +73,8 @@ namespace InterLinq.Test.UI
                 // Zero-based index of the match in name order: the count of names sorting at or
                 // before it, minus one. Three such names give 2. With duplicate names this lands
                 // on the last duplicate.
-                int lower = m_data.Where(p => p.Name.CompareTo(x.Name) <= 0).Count()-1;
-                m_scrollBar.Value = lower;
+                int matchIndex = m_data.Where(p => p.Name.CompareTo(firstMatch.Name) <= 0).Count()-1;
+                m_scrollBar.Value = matchIndex;
             }
         }
 
@@ -91,7 +91,6 @@ namespace InterLinq.Test.UI
         private Dictionary<int, object> GetElements(int from, int to)
         {
             Dictionary<int, object> entries = new Dictionary<int, object>();
-            string searchValue = m_searchValue;
 
             int i = from;
             foreach (var item in m_data.OrderBy(p=>p.Name)
@@ -122,18 +121,18 @@ namespace InterLinq.Test.UI
         private void Button_Delete(object sender, RoutedEventArgs e)
         {
             // Only InterLinqProduct instances are queued for deletion.
-            if((m_selectedProduct as InterLinqProduct) != null && m_ctx != null)
+            if((m_selectedProduct as InterLinqProduct) != null && m_serviceLocator != null)
             {
-                m_ctx.GetRegisteredService<IChangeTrackingStorageService>().CurrentDepositedObjectsShouldDeleted.Add(m_selectedProduct);
+                m_serviceLocator.GetRegisteredService<IChangeTrackingStorageService>().CurrentDepositedObjectsShouldDeleted.Add(m_selectedProduct);
             }
             ReloadChangeSets();
         }
 
         private void Button_New(object sender, RoutedEventArgs e)
         {
-            if (m_ctx != null)
+            if (m_serviceLocator != null)
             { 
-            m_ctx.GetRegisteredService<IChangeTrackingStorageService>().CurrentDepositedObjectsHaveToBeAdded.Add(m_selectedProduct);
+            m_serviceLocator.GetRegisteredService<IChangeTrackingStorageService>().CurrentDepositedObjectsHaveToBeAdded.Add(m_selectedProduct);
             }
             ReloadChangeSets();
         }
@@ -153,17 +152,17 @@ namespace InterLinq.Test.UI
         {
             // Only data is checked in the constructor, so these context calls do nothing when ctx
             // is null.
-            if (m_ctx != null)
+            if (m_serviceLocator != null)
             { 
-            m_ChangeSetItems.ItemsSource = m_ctx.GetRegisteredService<IChangeHandlerDiagnosticsService>().GetAllPendingChanges();
+            m_ChangeSetItems.ItemsSource = m_serviceLocator.GetRegisteredService<IChangeHandlerDiagnosticsService>().GetAllPendingChanges();
             }
         }
 
         private void Button_Commit(object sender, RoutedEventArgs e)
         {
-            if (m_ctx != null)
+            if (m_serviceLocator != null)
             { 
-            m_ctx.GetRegisteredService<IChangeHandlerService>().SubmitChanges();
+            m_serviceLocator.GetRegisteredService<IChangeHandlerService>().SubmitChanges();
             }
             ReloadChangeSets();
         }

@@ -19,9 +19,9 @@ namespace InterLinq.Test.UI
 {
     public partial class ServicesStatisticsView : UserControl
     {
-        IServiceLocatorService m_data;
+        IServiceLocatorService m_serviceLocator;
         System.Windows.Media.Brush[] brushes = new Brush[] { Brushes.Red, Brushes.Blue, Brushes.Brown, Brushes.Khaki, Brushes.Green, Brushes.HotPink, Brushes.LavenderBlush, Brushes.LightCyan };
-        DispatcherTimer m_worker = new DispatcherTimer();
+        DispatcherTimer m_timer = new DispatcherTimer();
 
         /// <summary>
         /// Palette of 16 brushes: the 8 named ones, then 8 built from every mix of channel values
@@ -45,19 +45,19 @@ namespace InterLinq.Test.UI
             this.brushes = colorEntries.ToArray();
         }
 
-        public ServicesStatisticsView(IServiceLocatorService data) : this()
+        public ServicesStatisticsView(IServiceLocatorService serviceLocator) : this()
         {
-            Check.ArgumentNotNull(data, "data");
-            m_data = data;
+            Check.ArgumentNotNull(serviceLocator, "serviceLocator");
+            m_serviceLocator = serviceLocator;
             m_items.Children.Clear();
 
             // Redraws the chart every two seconds.
-            m_worker.Tick += OnTimerTick;
-            m_worker.Interval = new TimeSpan(0, 0, 2);
-            m_worker.Start();
+            m_timer.Tick += OnTimerTick;
+            m_timer.Interval = new TimeSpan(0, 0, 2);
+            m_timer.Start();
             // It ticks only while the view is shown.
-            Unloaded += delegate { m_worker.Stop(); };
-            Loaded += delegate { m_worker.Start(); };
+            Unloaded += delegate { m_timer.Stop(); };
+            Loaded += delegate { m_timer.Start(); };
         }
 
         private void OnTimerTick(object sender, EventArgs e)
@@ -69,14 +69,14 @@ namespace InterLinq.Test.UI
                 return;
             }
             Content.Children.Clear();
-            var div = m_data.GetRegisteredService<DiagnosticsDataCollectorServiceIfc>();
+            var collector = m_serviceLocator.GetRegisteredService<DiagnosticsDataCollectorServiceIfc>();
 
             int i = 0;
             // Checkboxes are built only once. Each box's position in m_items matches its index in
             // brushes, so its background colour matches its line colour.
             if (m_items.Children.Count == 0)
             {
-                foreach (var entry in div.GetCollectedDiagnosticsDataOverTime())
+                foreach (var entry in collector.GetCollectedDiagnosticsDataOverTime())
                 {
                     m_items.Children.Add(new CheckBox { IsChecked = false, Tag = entry, Content = entry.Key, Background = brushes[i] });
                     i++;
@@ -99,12 +99,12 @@ namespace InterLinq.Test.UI
                 var orignalEntry = (KeyValuePair<string, List<ExtendedServiceStatisticEntry>>)box.Tag;
                 // Looked up again by key so each tick plots the current samples, not the list
                 // stored in Tag.
-                var value = div.GetCollectedDiagnosticsDataOverTime().Where(p => p.Key == orignalEntry.Key).First();
+                var value = collector.GetCollectedDiagnosticsDataOverTime().Where(p => p.Key == orignalEntry.Key).First();
 
                 if (value.Value.Count > 0 && value.Value[0].ServiceStatisticEntry.IsNumericEntry)
                 {
-                    maxValue = Math.Max(maxValue, (double)value.Value.Max(x => (double)x.ServiceStatisticEntry.CollectedValue));
-                    minValue = Math.Min(minValue, (double)value.Value.Min(x => (double)x.ServiceStatisticEntry.CollectedValue));
+                    maxValue = Math.Max(maxValue, value.Value.Max(x => (double)x.ServiceStatisticEntry.CollectedValue));
+                    minValue = Math.Min(minValue, value.Value.Min(x => (double)x.ServiceStatisticEntry.CollectedValue));
                     xMax = value.Value.Count;
                 }
             }
@@ -128,20 +128,20 @@ namespace InterLinq.Test.UI
                 }
 
                 var orignalEntry = (KeyValuePair<string, List<ExtendedServiceStatisticEntry>>)box.Tag;
-                var value = div.GetCollectedDiagnosticsDataOverTime().Where(p => p.Key == orignalEntry.Key).First();
+                var value = collector.GetCollectedDiagnosticsDataOverTime().Where(p => p.Key == orignalEntry.Key).First();
 
                 if (value.Value.Count > 0 && value.Value[0].ServiceStatisticEntry.IsNumericEntry)
                 {
                     int xindex = 0;
                     // The y value is inverted so maxValue draws at the top (y 0). xindex counts up
                     // per sample, and ToArray runs the projection once.
-                    var all = value.Value.Select(x => new System.Windows.Point((double)xFactor * (xindex++), yFactor * ((double)maxValue - ((double)x.ServiceStatisticEntry.CollectedValue)))).ToArray();
-                    var l = new PolyLineSegment(all, true);
+                    var points = value.Value.Select(x => new System.Windows.Point(xFactor * (xindex++), yFactor * (maxValue - ((double)x.ServiceStatisticEntry.CollectedValue)))).ToArray();
+                    var segment = new PolyLineSegment(points, true);
 
 
                     PathFigure aPathFigure = new PathFigure();
-                    aPathFigure.StartPoint = all[0];
-                    aPathFigure.Segments.Add(l);
+                    aPathFigure.StartPoint = points[0];
+                    aPathFigure.Segments.Add(segment);
 
                     var aPathGeometry = new PathGeometry();
                     aPathGeometry.Figures.Add(aPathFigure);

@@ -13,7 +13,7 @@ namespace InterLinq.Test.UI
 {
     public partial class ServicesView : UserControl
     {
-        IServiceLocatorService m_data;
+        IServiceLocatorService m_serviceLocator;
         MonitorableServiceIfc[] m_availableServices;
 
         private ServicesView()
@@ -21,12 +21,12 @@ namespace InterLinq.Test.UI
             InitializeComponent();
         }
 
-        public ServicesView(IServiceLocatorService data) : this()
+        public ServicesView(IServiceLocatorService serviceLocator) : this()
         {
-            Check.ArgumentNotNull(data, "data");
-            m_data = data;
+            Check.ArgumentNotNull(serviceLocator, "serviceLocator");
+            m_serviceLocator = serviceLocator;
             // The service list is fetched once, at construction.
-            m_availableServices = data.GetRegisteredService<DiagnosticsServiceLocatorServiceIfc>().GetAllRegisteredServices<MonitorableServiceIfc>();
+            m_availableServices = serviceLocator.GetRegisteredService<DiagnosticsServiceLocatorServiceIfc>().GetAllRegisteredServices<MonitorableServiceIfc>();
 
             // Deferred Select: statistics are collected when the ListBox enumerates the items.
             m_items.ItemsSource = m_availableServices.Select(x => x.CollectAndGetServiceStatistics());

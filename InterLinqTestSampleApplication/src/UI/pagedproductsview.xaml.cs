@@ -50,7 +50,7 @@ namespace InterLinq.Test.UI
             m_searchValue = m_searchInput.Text;
 
             // Each search replaces the collection, the items source and the scroll range together.
-            m_pagedEntries = new AsnychPagedCollection<IProduct>(15, this.Dispatcher, GetElementCounts, GetElements);
+            m_pagedEntries = new AsnychPagedCollection<IProduct>(ViewSize, this.Dispatcher, GetElementCounts, GetElements);
             m_count.Content = m_pagedEntries.MaxElements;
 
             m_items.ItemsSource = m_pagedEntries.Elements;
@@ -82,7 +82,6 @@ namespace InterLinq.Test.UI
         /// </summary>
         private int GetElementCounts()
         {
-            string localSearchValue = m_searchValue;
             return m_data.Products.OrderBy(p => p.Name).Count();
         }
 
@@ -93,12 +92,11 @@ namespace InterLinq.Test.UI
         private Dictionary<int, object> GetElements(int from, int to)
         {
             Dictionary<int, object> results = new Dictionary<int, object>();
-            string localSearchValue = m_searchValue;
-            var q = m_data.Products.OrderBy(p => p.Name).Skip(from).Take(to - from);
+            var page = m_data.Products.OrderBy(p => p.Name).Skip(from).Take(to - from);
             int pos = from;
-            foreach (var i in q)
+            foreach (var product in page)
             {
-                results.Add(pos, i);
+                results.Add(pos, product);
                 pos++;
             }
             return results;

@@ -10,13 +10,13 @@ namespace InterLinq.Test.Views
     public class SumByOrderPositionsView : INotifyPropertyChanged
     {
         public IOrderPosition m_orderPosition;
-        Func<IOrderPosition, decimal> m_calculateCountMethod;
+        Func<IOrderPosition, decimal> m_calculateSummandMethod;
 
         public SumByOrderPositionsView(IOrderPosition orderPosition, Func<IOrderPosition, decimal> calculateSummandMethod)
         {
 
             m_orderPosition = orderPosition;
-            m_calculateCountMethod = calculateSummandMethod;
+            m_calculateSummandMethod = calculateSummandMethod;
 
             // Only WPFOrderPosition and WPFProduct raise these events; other implementations give
             // no TotalPrice or ProductName updates.
@@ -41,7 +41,7 @@ namespace InterLinq.Test.Views
         public decimal TotalPrice
         {
             // Recomputed on every read.
-            get { return m_calculateCountMethod(m_orderPosition); }
+            get { return m_calculateSummandMethod(m_orderPosition); }
         }
 
         public decimal Price
