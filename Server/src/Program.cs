@@ -18,7 +18,7 @@ namespace Server
 
             try
             {
-                IServer server = CreateServer("net.tcp://localhost:9876/InterLinqService");
+                IServer server = CreateServer(WcfBasedServer.DefaultAddress);
 
                 server.Start();
 
