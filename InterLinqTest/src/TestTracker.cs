@@ -142,6 +142,7 @@ namespace InterLinq.Test
 				IClient client;
 				SampleDataContext ctx;
 				GetClient(out clientServiceLocator, out client, out ctx);
+
 				var firstOrder = ctx.Orders.ToArray()[0];
 				Assert.IsTrue(firstOrder.OrderPositions is ObservableList<IOrderPosition>);
 				var list = firstOrder.OrderPositions as ObservableList<IOrderPosition>;
