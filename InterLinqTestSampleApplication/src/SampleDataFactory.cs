@@ -176,7 +176,8 @@ namespace InterLinq.Test
                 InterLinqOrder o = new InterLinqOrder();
                 o.Name = "Order: " + i;
 
-                int countOfOrderPositions = rand.Next(0, 50);
+                // At least one position: the tracker tests edit and remove the first order's first one.
+                int countOfOrderPositions = rand.Next(1, 50);
                 for (int j = 0; j < countOfOrderPositions; j++)
                 {
                     // A product can appear in many positions. Positions share product instances
